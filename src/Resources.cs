@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace DataManager
+{
+/// <summary>
+/// The kind of value a label field accepts.
+/// </summary>
+public enum LabelType { Note, Numeric, AlphaNumeric, Decimal, Date, Time, Email, Autocomplete }
+
+    
+    public interface AutoCompleteSearchItem
+    {
+        string getStringToDisplay(IDictionary<string, UserArea> userAreas);
+        string getStringForList(IDictionary<string, UserArea> userAreas);
+    }
+
+}
+
+namespace DataManager
+{
+    using System.Runtime.InteropServices;
+
+    internal static class NativeMethods
+    {
+
+        /// <summary>
+        /// SetLastError lets Marshal.GetLastWin32Error report the reason when the function returns
+        /// false.
+        /// </summary>
+        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+        public static extern bool MoveFileEx(string lpExistingFileName, string
+            lpNewFileName, MoveFileFlags dwFlags);
+    }
+}
