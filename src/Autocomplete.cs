@@ -165,7 +165,7 @@ namespace DataManager
 
 			// that the form doesn't even have autocomplete, make sure we
 			// immediately return empty the AutocompleteData
-			if (!formProperties.getHasAutocomplete()) {
+			if (!formProperties.hasAutoComplete()) {
 				// EMPTY is one shared instance, so anything added to a returned EMPTY would show
 				// up for every caller that gets it.
 				return EMPTY ;

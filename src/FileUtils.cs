@@ -1,4 +1,3 @@
-using ClientPad.DataAccessLayer;
 using System;
 using System.Data.SqlTypes;
 using System.IO;

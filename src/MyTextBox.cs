@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using ClientPad.DataAccessLayer;
 
 namespace DataManager
 {

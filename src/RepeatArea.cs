@@ -1,5 +1,4 @@
 using MathParserTK;
-using Mxp4MobileDesign;
 using org.mariuszgromada.math.mxparser;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using Utilities;
 
 namespace DataManager
 {

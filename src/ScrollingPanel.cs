@@ -1,4 +1,3 @@
-using ClientPad.DataAccessLayer;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

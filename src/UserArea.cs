@@ -1,10 +1,8 @@
-using ClientPad.DataAccessLayer;
 using DataManager.Properties;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using ClientPad;
 
 namespace DataManager
 {
