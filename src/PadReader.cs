@@ -1,6 +1,7 @@
 using System;
 using System.Xml.Linq;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace DataManager
 {
@@ -185,6 +186,26 @@ namespace DataManager
 					userArea.Page = page;
 					formdata.addUserArea(userArea);
 					page.addUserArea(userArea); //Do this for easy lookup
+				}
+			}
+
+			// Each area a formula names in braces gets the formula's area as a dependent, so a
+			// change in it recalculates the formula. A time formula names times, whose hour and
+			// minute areas are "<name>_hh" and "<name>_mm".
+			foreach (UserArea userArea in formdata.getUserAreas().Values)
+			{
+				foreach (Match match in Regex.Matches(userArea.getMFormula(), @"\{([^}]+)\}"))
+				{
+					string source = match.Groups[1].Value;
+					if (userArea.getTime() == null && formdata.hasUserArea(source))
+					{
+						formdata.getUserArea(source).addtoTField(userArea);
+					}
+					else if (userArea.getTime() != null && formdata.hasUserArea(source + "_hh") && formdata.hasUserArea(source + "_mm"))
+					{
+						formdata.getUserArea(source + "_hh").addtoFieldTime(userArea);
+						formdata.getUserArea(source + "_mm").addtoFieldTime(userArea);
+					}
 				}
 			}
 			return formdata;
