@@ -58,15 +58,11 @@ namespace DataManager
             Size drawSize = getDrawSize(userArea);
             background = loadBackground(userArea, image, appdir);
 
-            // Strokes are pushed oldest first by their first_stroke time, so undo removes the
-            // newest one whatever order the caller wrote them in.
             List<XElement> strokes = new List<XElement>();
             XElement xuserArea = draw == null ? null : draw.Element(Constants.xuserarea);
             if (xuserArea != null && xuserArea.Element(Constants.xstrokes) != null)
             {
-                strokes = xuserArea.Element(Constants.xstrokes).Elements(Constants.xstroke)
-                    .OrderBy(s => (string)s.Attribute(Constants.attrFirstStroke) ?? string.Empty, StringComparer.Ordinal)
-                    .ToList();
+                strokes = xuserArea.Element(Constants.xstrokes).Elements(Constants.xstroke).ToList();
             }
             handwritingEntry = new HandwritingEntry(controlTag, name, drawSize, strokes, userArea.getMRequired());
 

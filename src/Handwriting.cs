@@ -112,6 +112,8 @@ namespace DataManager
         {
             var temp = new List<HandwritingStroke>();
             temp.AddRange(strokes);
+            // Oldest first, the order the constructor pushes saved strokes back in.
+            temp.Reverse();
             return temp;
         }
 

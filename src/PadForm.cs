@@ -154,6 +154,7 @@ namespace DataManager
             ScrollingPanel panel = new ScrollingPanel(saveFileProperties, startupInfo.appdir.FullName, targetWidth, position);
             panel.Location = Point.Empty;
             panel.Visible = false;
+            panel.Click += (sender, e) => hideOverlays();
             pagePanels.Insert(position, panel);
             pagesPanel.Controls.Add(panel);
 
@@ -855,7 +856,7 @@ namespace DataManager
         {
             pickerTextBox = (CustomTextBox)sender;
             DateTime value;
-            if (!DateTime.TryParseExact(string.Join("/", getPickerBoxes("dd", "mm", "yy").Select(box => box.Text.PadLeft(2, '0'))), "dd/MM/yy", null, System.Globalization.DateTimeStyles.None, out value))
+            if (!DateTime.TryParseExact(string.Join("/", getPickerBoxes("dd", "mm", "yy").Select(box => box.Text)), "d/M/yy", null, System.Globalization.DateTimeStyles.None, out value))
             {
                 value = DateTime.Today;
             }
@@ -867,7 +868,7 @@ namespace DataManager
         {
             pickerTextBox = (CustomTextBox)sender;
             DateTime value;
-            if (!DateTime.TryParseExact(string.Join(":", getPickerBoxes("hh", "mm").Select(box => box.Text.PadLeft(2, '0'))), "HH:mm", null, System.Globalization.DateTimeStyles.None, out value))
+            if (!DateTime.TryParseExact(string.Join(":", getPickerBoxes("hh", "mm").Select(box => box.Text)), "H:m", null, System.Globalization.DateTimeStyles.None, out value))
             {
                 value = DateTime.Now;
             }
@@ -1117,8 +1118,8 @@ namespace DataManager
             pagesPanel.Dock = DockStyle.Fill;
             pagesPanel.AutoScroll = true;
             pagesPanel.BackColor = Color.White;
-            pagesPanel.Click += (sender, e) => hideOverlays();
             Controls.Add(pagesPanel);
+            toolStrip.LayoutStyle = ToolStripLayoutStyle.Flow;
             Controls.Add(toolStrip);
             ClientSize = new Size(targetWidth + 24, 700);
             StartPosition = FormStartPosition.CenterParent;
