@@ -152,7 +152,7 @@ namespace DataManager
         private void addPagePanel(PageInstance pageInstance, XElement xpage, int position)
         {
             ScrollingPanel panel = new ScrollingPanel(saveFileProperties, startupInfo.appdir.FullName, targetWidth, position);
-            panel.Location = Point.Empty;
+            panel.Location = pagesPanel.AutoScrollPosition;
             panel.Visible = false;
             panel.Click += (sender, e) => hideOverlays();
             pagePanels.Insert(position, panel);
