@@ -546,7 +546,7 @@ namespace DataManager
                         && ((control is CustomTextBox && control.Text.Trim().Length == 0)
                             || (control is DrawPanel && ((HandwritingEntry)control.Tag).getStrokes().Count == 0)))
                     {
-                        missing.Add(userArea.getTooltip() ?? userArea.PageName);
+                        missing.Add(userArea.PageName);
                     }
                 }
             }
