@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Xunit;
+
+namespace DataManager.Tests
+{
+    public class UpdateTests
+    {
+        private static readonly string[] SampleNames = Directory.GetFiles(TestHome.SampleFiles).Select(Path.GetFileName).OrderBy(n => n).ToArray();
+
+        private static void call(FileUpdateForm form, string method, params object[] args)
+        {
+            typeof(FileUpdateForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+        }
+
+        private static FileUpdateForm updateForm(TestHome home)
+        {
+            FileUpdateForm form = new FileUpdateForm(new MainForm(home.Info), home.Info.paddir, true, 0);
+            Assert.NotEqual(IntPtr.Zero, form.Handle);
+            return form;
+        }
+
+        private static void saveForm(string path, string formfile)
+        {
+            new XElement(Constants.xform, new XElement(Constants.xformfile, formfile), new XElement(Constants.xdisplay, "Visit one"),
+                new XElement(Constants.xcompleted, false), new XElement(Constants.ximages), new XElement(Constants.xpages)).Save(path);
+        }
+
+        private static string formfileOf(string savedForm)
+        {
+            return (string)XDocument.Load(savedForm).Root.Element(Constants.xformfile);
+        }
+
+        [Fact]
+        public void QueryCountsFilesThePadLacksForFullAndPartialChecks()
+        {
+            using (StandInServer server = new StandInServer())
+            {
+                using (TestHome empty = new TestHome(false))
+                {
+                    QueryUpdateResponse response = new QueryUpdateTransport("demo", empty.Info.paddir, 0).requiresUpdate();
+                    Assert.True(response.hasUpdates());
+                    Assert.Equal(5, response.getUpdates());
+
+                    Directory.CreateDirectory(Path.Combine(server.DataDir, "partial", "demo"));
+                    File.WriteAllText(Path.Combine(server.DataDir, "partial", "demo", "p1.xml"), "<form/>");
+                    Assert.Equal(1, new QueryUpdateTransport("demo", empty.Info.paddir, 1).requiresUpdate().getUpdates());
+                }
+                using (TestHome full = new TestHome(true))
+                {
+                    QueryUpdateResponse response = new QueryUpdateTransport("demo", full.Info.paddir, 0).requiresUpdate();
+                    Assert.True(response.hasUpdates());
+                    Assert.Equal(0, response.getUpdates());
+                }
+            }
+        }
+
+        [Fact]
+        public void DownloadLandsTheMissingFilesInTheTempFolderAndNeedsTheRightPassword()
+        {
+            string[] landed = SampleNames.Select(n => Path.Combine(Path.GetTempPath(), n)).ToArray();
+            using (StandInServer server = new StandInServer())
+            using (TestHome home = new TestHome(false))
+            {
+                FileUpdateForm form = new FileUpdateForm(new MainForm(home.Info), home.Info.paddir, true, 0);
+                try
+                {
+                    Array.ForEach(landed, File.Delete);
+
+                    UpdateTransportResult result = new UpdateTransport(new AuthenticationResult("demo", "demo"), home.Info.paddir, new MyAsyncContext(), 0).transportCompleted(form);
+
+                    Assert.True(result.hasResult());
+                    Assert.Equal(SampleNames, result.getResponse().Select(e => e.getFilename()).OrderBy(n => n));
+                    Assert.All(result.getResponse(), e => Assert.Equal(e.getFilename(), e.getLocalFilename()));
+                    foreach (string name in SampleNames)
+                    {
+                        Assert.Equal(File.ReadAllBytes(Path.Combine(TestHome.SampleFiles, name)), File.ReadAllBytes(Path.Combine(Path.GetTempPath(), name)));
+                    }
+
+                    UpdateTransportResult refused = new UpdateTransport(new AuthenticationResult("demo", "wrong"), home.Info.paddir, new MyAsyncContext(), 0).transportCompleted(form);
+
+                    Assert.False(refused.hasResult());
+                    Assert.Equal(HttpStatusCode.Unauthorized, refused.getStatus());
+                }
+                finally
+                {
+                    Array.ForEach(landed, File.Delete);
+                }
+            }
+        }
+
+        [Fact]
+        public void InstallBacksUpTheOldDefinitionForSavedFormsOnlyWhenThePadListChanges()
+        {
+            using (TestHome home = new TestHome())
+            {
+                string pad = home.Info.paddir.FullName;
+                string oldDefinition = File.ReadAllText(Path.Combine(pad, "100.xml"));
+                string saved = Path.Combine(home.Info.formdir.FullName, "20261201T101010000.xml");
+                saveForm(saved, "100.xml");
+                string stale = Path.Combine(pad, "100_20200101T000000.bxml");
+                File.WriteAllText(stale, oldDefinition);
+                string download = Path.Combine(Path.GetTempPath(), "100.xml");
+                List<LocalFileEntry> entries = new List<LocalFileEntry> { new LocalFileEntry("100.xml", "100.xml") };
+                FileUpdateForm form = updateForm(home);
+
+                XDocument renamed = XDocument.Parse(oldDefinition);
+                renamed.Root.Element(Constants.xformName).Value = "Site visit 2";
+                renamed.Save(download);
+                call(form, "updateFiles", entries);
+
+                Assert.Equal("Site visit 2", new FormProperties(new FileInfo(Path.Combine(pad, "100.xml"))).getFormName());
+                Assert.Equal("100.xml", formfileOf(saved));
+                Assert.Empty(Directory.GetFiles(pad, "*.bxml"));
+
+                string current = File.ReadAllText(Path.Combine(pad, "100.xml"));
+                XDocument repadded = XDocument.Parse(current);
+                repadded.Root.Element(Constants.xpads).Element(Constants.xpad).Element(Constants.xfilename).Value = "101.pad";
+                repadded.Save(download);
+                call(form, "updateFiles", entries);
+
+                string backup = Path.GetFileName(Directory.GetFiles(pad, "*.bxml").Single());
+                Assert.Matches(new Regex(@"^100_\d{8}T\d{6}\.bxml$"), backup);
+                Assert.Equal(current, File.ReadAllText(Path.Combine(pad, backup)));
+                Assert.Equal(backup, formfileOf(saved));
+                Assert.Equal("101.pad", new FormProperties(new FileInfo(Path.Combine(pad, "100.xml"))).getPadfiles().Single());
+                Assert.False(File.Exists(download));
+            }
+        }
+
+        [Fact]
+        public void PartialIsImportedAsAnIncompleteSavedFormWithTheClientDisplay()
+        {
+            using (TestHome home = new TestHome())
+            {
+                string partial = Path.Combine(home.Info.partialdir.FullName, "p1.xml");
+                new XElement(Constants.xform, new XElement(Constants.xformfile, "100.xml"),
+                    new XElement(Constants.xpages, new XElement(Constants.xpage, new XAttribute(Constants.attrAddress, "p1"),
+                        new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "client"), "Birch Dental"),
+                        new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "visit_dd"), "03"),
+                        new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "visit_mm"), "04"),
+                        new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "visit_yy"), "26")))).Save(partial);
+
+                call(updateForm(home), "checkForNewPartials");
+
+                SaveFileProperties saved = StartupUtils.loadSaveFiles(home.Info.appdir, home.Info.formdir).Single();
+                Assert.Equal("Visit Birch Dental 03/04/26", saved.getDisplay());
+                Assert.Equal("false", (string)XDocument.Load(saved.getFilename()).Root.Element(Constants.xcompleted));
+                Assert.Equal("100.xml", saved.getFormfile());
+                Assert.Equal("Birch Dental", XDocument.Load(saved.getFilename()).Descendants(Constants.xuserarea).First().Value);
+                Assert.False(File.Exists(partial));
+            }
+        }
+    }
+}
