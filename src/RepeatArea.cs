@@ -29,7 +29,7 @@ namespace DataManager
         private CustomTextBox globalTextBox = new CustomTextBox();
         private static object globalSender;
         private int pageIndex;
-        private Dictionary<string, UserArea> dictionary;
+        private IDictionary<string, UserArea> dictionary;
         private DateTime refTime;
         private readonly DirectoryInfo imageDir;
         private RepeatGroup repeatGroup;
@@ -46,9 +46,9 @@ namespace DataManager
         int repeatHeight;
         int headerHeight;
         Panel activePanel;
-        private System.Windows.Forms.ToolTip toolTip1;
-        private System.Windows.Forms.ToolStripButton toolStripButton_undo;
-        private System.Windows.Forms.ToolStripButton toolStripButton_redo;
+        private System.Windows.Forms.ToolTip toolTip1 = new System.Windows.Forms.ToolTip();
+        private System.Windows.Forms.ToolStripButton toolStripButton_undo = new System.Windows.Forms.ToolStripButton();
+        private System.Windows.Forms.ToolStripButton toolStripButton_redo = new System.Windows.Forms.ToolStripButton();
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
         private System.Windows.Forms.ToolStripButton toolStrip_another_page;
         private string _appdir;
@@ -82,7 +82,8 @@ namespace DataManager
             this.num_child = num_child;
             this.parentElement = parentElement;
             imageFileName = image;
-            backUpDict = dict;
+            dictionary = dict;
+            backUpDict = new Dictionary<string, UserArea>();
 
             InitializeComponent();
             if (this.panel1.Controls != null)
@@ -268,6 +269,9 @@ namespace DataManager
                 scaleOffsetY = i * ((panel1.Width * repeatGroup.getHeight()) / repeatGroup.getWidth());
             }
 
+            // The controls are created only once the whole row is in the dictionary, because a
+            // time box looks up the other box of its hh/mm pair.
+            List<UserArea> rowUserAreas = new List<UserArea>();
             foreach (RepeatChild repeaChild in repeatGroup.getRepeatChildren())
             {
                 string childName = repeaChild.getUserArea();
@@ -303,6 +307,10 @@ namespace DataManager
                     dictionary.Remove(childControlName);
                     dictionary.Add(childControlName, userArea);
                 }
+                rowUserAreas.Add(userArea);
+            }
+            foreach (UserArea userArea in rowUserAreas)
+            {
                 createControl(repeatGroup, userArea, panel1.Width, i, scaleOffsetY);
             }
         }
@@ -417,6 +425,7 @@ namespace DataManager
                     {
                         ControlTag tag = new ControlTag();
                         tag.UserArea = userArea;
+                        tag.repeatIndex = i;
                         control.Tag = tag;
                     }
                     // A mode of the form "char,N" limits input to N characters. It is applied only
@@ -889,9 +898,9 @@ namespace DataManager
                     {
                         ControlTimemm = userArea.PageName;
                         ControlTimemm = ControlTimemm.Substring(0, ControlTimemm.Length - 3);
-                        // Parses the culture's short time. Example: "3:45 PM" gives "3", and PM
+                        // Parses the 12-hour short time. Example: "3:45 PM" gives "3", and PM
                         // adds 12 to make 15.
-                        string currTime = DateTime.Now.ToShortTimeString();
+                        string currTime = DateTime.Now.ToString("h:mm tt", System.Globalization.CultureInfo.InvariantCulture);
                         String getTail2 = currTime.Substring(currTime.Length - 2, 2);
                         currTime = currTime.Substring(0, currTime.Length - 6);
                         if (getTail2 == "PM")
@@ -904,7 +913,7 @@ namespace DataManager
                     {
                         // Example: "3:45 PM" loses " PM", leaving "3:45", then keeps the last two
                         // characters, "45".
-                        string curr_time = DateTime.Now.ToShortTimeString();
+                        string curr_time = DateTime.Now.ToString("h:mm tt", System.Globalization.CultureInfo.InvariantCulture);
 
                         String _getTail2 = curr_time.Substring(curr_time.Length - 2, 2);
                         curr_time = curr_time.Substring(0, curr_time.Length - 3);
@@ -991,6 +1000,11 @@ namespace DataManager
                 {
                     common_numericTextBox_KeyPress(sender, evt);
                 };
+            // A click opens the time picker for hh and mm, the date picker for the date parts.
+            if (userArea.MField == "hh" || userArea.MField == "mm")
+                globalTextBox.MouseClick += TimeClick;
+            else
+                globalTextBox.MouseClick += DateClick;
             return globalTextBox;
         }
 
@@ -1516,12 +1530,10 @@ namespace DataManager
                 CustomTextBox txtBox = (CustomTextBox)userArea.getControl();
                 if (userArea != null && userArea.getLookupData() != null)
                 {
-                    PageInstance pageInstance = tag.PageInstance;
-                    // Needs tag.PageInstance. If it is missing, the catch below swallows the error
-                    // and no list appears.
-                    int scaleOffsetY = (int)(((float)pageInstance.UnscaledOffsetY * panel1.Width) / pageInstance.getPage().getScaleWidth());
-                    int controlTop = userArea.getTop(this.panel1.Width) - pageInstance.getPage().getOffsetY(panel1.Width) + scaleOffsetY;
-                    int controlLeft = userArea.getLeft(this.panel1.Width) - pageInstance.getPage().getOffsetX(panel1.Width);
+                    // The list is placed at the box's own position within panel1.
+                    Point controlPoint = panel1.PointToClient(userTextBox.PointToScreen(Point.Empty));
+                    int controlTop = controlPoint.Y;
+                    int controlLeft = controlPoint.X;
                     LookupData lookupData = userArea.getLookupData();
                     // An unconstrained lookup shows no list until at least one character is typed.
                     if (!lookupData.getConstrained() && userTextBox.Text.Length < 1)
@@ -1548,7 +1560,7 @@ namespace DataManager
                         listbox.Text = "";
                         listbox.Visible = true;
                     }
-                    image.Controls.Add(listbox);
+                    panel1.Controls.Add(listbox);
                     // The selection handler writes to globalSender, so only the box that opened
                     // the list receives the choice.
                     globalSender = sender;
@@ -1585,10 +1597,9 @@ namespace DataManager
 
                 if (userArea != null && userArea.getLookupData() != null)
                 {
-                    PageInstance pageInstance = tag.PageInstance;
-                    int scaleOffsetY = (int)(((float)pageInstance.UnscaledOffsetY * panel1.Width) / pageInstance.getPage().getScaleWidth());
-                    int controlTop = userArea.getTop(this.panel1.Width) - pageInstance.getPage().getOffsetY(panel1.Width) + scaleOffsetY;
-                    int controlLeft = userArea.getLeft(this.panel1.Width) - pageInstance.getPage().getOffsetX(panel1.Width);
+                    Point controlPoint = panel1.PointToClient(userTextBox.PointToScreen(Point.Empty));
+                    int controlTop = controlPoint.Y;
+                    int controlLeft = controlPoint.X;
                     LookupData lookupData = userArea.getLookupData();
                     // A click opens the list only for constrained lookups.
                     if (!lookupData.getConstrained())
@@ -1621,8 +1632,7 @@ namespace DataManager
                     else
                     {
                         // An empty box lists every value, sorted.
-                        values.Sort();
-                        listbox.DataSource = values;
+                        listbox.DataSource = values.Select(v => v.getStringForList(dictionary)).OrderBy(v => v).ToList();
                     }
                     panel1.Controls.Add(listbox);
                     globalSender = sender;
@@ -1647,10 +1657,10 @@ namespace DataManager
             CustomTextBox textBoxx = (CustomTextBox)globalSender;
             textBoxx.Text = listbox.SelectedItem.ToString();
             textBoxx.Invalidate();
-            LookupData lookupData = currUserArea.getLookupData();
+            LookupData lookupData = ((ControlTag)textBoxx.Tag).UserArea.getLookupData();
             for (i = 0; i < lookupData.getGroup().getValue().Count; i++)
             {
-                if (lookupData.getGroup().getValue()[i].Equals(listbox.SelectedItem.ToString()))
+                if (lookupData.getGroup().getValue()[i].getStringForList(dictionary).Equals(listbox.SelectedItem.ToString()))
                 {
                     break;
                 }
@@ -1659,8 +1669,11 @@ namespace DataManager
             {
                 // Each target is filled from its own group at the same index i, so target groups
                 // must line up with the source group.
-                dictionary[target.getUAName()].getControl().Text = target.getGroup().getValue()[i].getStringForList(dictionary);
-                dictionary[target.getUAName()].getControl().Invalidate();
+                // A target that is a child of this group is the one in the same row as the box.
+                string targetName = getRepeatName(dictionary[target.getUAName()], ((ControlTag)textBoxx.Tag).repeatIndex);
+                targetName = dictionary.ContainsKey(targetName) ? targetName : target.getUAName();
+                dictionary[targetName].getControl().Text = target.getGroup().getValue()[i].getStringForList(dictionary);
+                dictionary[targetName].getControl().Invalidate();
             }
             listbox.Dispose();
         }
@@ -1768,7 +1781,7 @@ namespace DataManager
             Control parent = textbox.Parent;
             // The parent is recoloured only when it is an exact Panel whose Tag is an exact
             // object.
-            if (typeof(Panel).Equals(parent.GetType()) && parent.Tag != null && typeof(object).Equals(parent.Tag.GetType()))
+            if (parent != null && typeof(Panel).Equals(parent.GetType()) && parent.Tag != null && typeof(object).Equals(parent.Tag.GetType()))
             {
                 parent.BackColor = color;
             }
@@ -2364,7 +2377,7 @@ namespace DataManager
         {
             UserArea mainUserArea = ((ControlTag)textbox.Tag).UserArea;
             XElement ximg = new XElement(Constants.ximages);
-            if (userArea.addedImagesDict != null)
+            if (mainUserArea.addedImagesDict != null)
             {
                 try
                 {
@@ -2638,7 +2651,7 @@ namespace DataManager
             }
             else if (userArea.PageName.Substring(0, 2).Equals("1-"))
             {
-                pageName.Replace("1-", "");
+                pageName = pageName.Replace("1-", "");
             }
             // The row number is i + 1, so row index 0 gets the prefix "1-".
             return (i + 1).ToString() + "-" + pageName;
