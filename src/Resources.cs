@@ -22,13 +22,12 @@ namespace DataManager
 {
     using System.Runtime.InteropServices;
 
+    /// <summary>
+    /// The dwFlags of MoveFileEx; nothing calls MoveFileEx, so no flag is named.
+    /// </summary>
     [System.Flags]
     internal enum MoveFileFlags
     {
-        MOVEFILE_REPLACE_EXISTING = 0x1,
-        MOVEFILE_COPY_ALLOWED = 0x2,
-        MOVEFILE_DELAY_UNTIL_REBOOT = 0x4,
-        MOVEFILE_WRITE_THROUGH = 0x8
     }
 
     internal static class NativeMethods
