@@ -117,7 +117,9 @@ namespace DataManager
 
         private void checkForUpdates(bool manualUpdate, int checkForUpdate)
         {
-            new FileUpdateForm(this, startupInfo.paddir, manualUpdate, checkForUpdate).checkForUpdates();
+            // A partial check compares, downloads into and imports from Partialforms, not PAD.
+            DirectoryInfo updateDir = checkForUpdate == 1 ? startupInfo.partialdir : startupInfo.paddir;
+            new FileUpdateForm(this, updateDir, manualUpdate, checkForUpdate).checkForUpdates();
         }
 
         private void openNewForm()

@@ -4,7 +4,8 @@
 # Usage: python3 server.py PORT [DATA_DIR]   (binds 127.0.0.1:PORT)
 # DATA_DIR (default: this folder) holds:
 #   files/               published files offered by query_update / download_update
-#   partial/<username>/  a user's partial forms, offered by query_partial / download_partial
+#   partial/<username>/  a user's partial forms (pre-filled saved forms), offered by
+#                        query_partial / download_partial; each one once a user, for this run
 #   users.txt            one "username:password" per line
 #   version.txt          latest version text, e.g. 1.0.0.0
 #   inbox/               received forms (created on demand)
@@ -24,6 +25,7 @@ EXTENSIONS = (".xml", ".pad", ".png", ".autocomplete")
 DATA_DIR = "."
 inbox_lock = threading.Lock()
 inbox_count = 0
+delivered = set()  # (username, filename) of the partials already downloaded in this run
 
 
 def md5_of(path):
@@ -42,26 +44,28 @@ def client_files(payload):
     return held
 
 
-def needed_files(folder, payload):
-    """Files in folder (None = empty) that the client lacks or holds with a different MD5."""
+def needed_files(folder, payload, skip=()):
+    """Files in folder (None = empty) that the client lacks or holds with a different MD5,
+    less the names in skip."""
     held = client_files(payload)
     if not folder or not os.path.isdir(folder):
         return []
     out = []
     for name in sorted(os.listdir(folder)):
         path = os.path.join(folder, name)
-        if os.path.isfile(path) and name.lower().endswith(EXTENSIONS):
+        if os.path.isfile(path) and name.lower().endswith(EXTENSIONS) and name not in skip:
             if held.get(name.lower()) != md5_of(path):
                 out.append((name, path))
     return out
 
 
-def check_user(username, password):
+def check_user(username, password=None):
+    """True for a known user with this password; with no password, for a known user."""
     try:
         with open(os.path.join(DATA_DIR, "users.txt"), encoding="utf-8") as f:
             for line in f:
                 user, sep, pw = line.strip().partition(":")
-                if sep and user == username and pw == password:
+                if sep and user == username and password in (None, pw):
                     return True
     except OSError:
         pass
@@ -115,13 +119,18 @@ class Handler(BaseHTTPRequestHandler):
             action, kind = path[len("/users/"):].split("_")
             if action == "download" and not check_user(user, get("password")):
                 return self.send(401, "Unauthorized")
+            if kind == "partial" and not check_user(user):
+                return self.send(401, "Unauthorized")  # the client signs in and asks again
             folder = folder_for(kind, user)
+            skip = {name for who, name in delivered if who == user} if kind == "partial" else ()
             try:
-                files = needed_files(folder, payload)
+                files = needed_files(folder, payload, skip)
             except ET.ParseError:
                 return self.send(400, "Bad payload")
             if action == "query":
                 return self.send(200, str(len(files)))
+            if kind == "partial":
+                delivered.update((user, name) for name, _ in files)
             buf = io.BytesIO()
             with zipfile.ZipFile(buf, "w", zipfile.ZIP_DEFLATED) as z:
                 for name, fpath in files:

@@ -135,26 +135,28 @@ namespace DataManager.Tests
         }
 
         [Fact]
-        public void PartialIsImportedAsAnIncompleteSavedFormWithTheClientDisplay()
+        public void PartialIsDownloadedIntoPartialformsAndImportedAsAnIncompleteSavedForm()
         {
+            using (StandInServer server = new StandInServer())
             using (TestHome home = new TestHome())
             {
-                string partial = Path.Combine(home.Info.partialdir.FullName, "p1.xml");
-                new XElement(Constants.xform, new XElement(Constants.xformfile, "100.xml"),
-                    new XElement(Constants.xpages, new XElement(Constants.xpage, new XAttribute(Constants.attrAddress, "p1"),
-                        new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "client"), "Birch Dental"),
-                        new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "visit_dd"), "03"),
-                        new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "visit_mm"), "04"),
-                        new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "visit_yy"), "26")))).Save(partial);
+                string sample = Path.Combine(TestHome.Root, "stubs", "server", "partial", "demo", "visit_cobalt_works.xml");
+                Directory.CreateDirectory(Path.Combine(server.DataDir, "partial", "demo"));
+                File.Copy(sample, Path.Combine(server.DataDir, "partial", "demo", "visit_cobalt_works.xml"));
+                string[] pad = Directory.GetFiles(home.Info.paddir.FullName);
+                // The folder the main window hands to a partial check (CheckForUpdate 1).
+                FileUpdateForm form = new FileUpdateForm(new MainForm(home.Info), home.Info.partialdir, true, 1);
+                Assert.NotEqual(IntPtr.Zero, form.Handle);
 
-                call(updateForm(home), "checkForNewPartials");
+                UpdateTransportResult result = new UpdateTransport(new AuthenticationResult("demo", "demo"), home.Info.partialdir, new MyAsyncContext(), 1).transportCompleted(form);
+                call(form, "updateFiles", result.getResponse());
 
                 SaveFileProperties saved = StartupUtils.loadSaveFiles(home.Info.appdir, home.Info.formdir).Single();
-                Assert.Equal("Visit Birch Dental 03/04/26", saved.getDisplay());
-                Assert.Equal("false", (string)XDocument.Load(saved.getFilename()).Root.Element(Constants.xcompleted));
+                Assert.Equal("Visit Cobalt Works 18/12/26", saved.getDisplay());
+                Assert.False(saved.getCompleted());
                 Assert.Equal("100.xml", saved.getFormfile());
-                Assert.Equal("Birch Dental", XDocument.Load(saved.getFilename()).Descendants(Constants.xuserarea).First().Value);
-                Assert.False(File.Exists(partial));
+                Assert.Empty(home.Info.partialdir.GetFiles());
+                Assert.Equal(pad, Directory.GetFiles(home.Info.paddir.FullName));
             }
         }
     }
