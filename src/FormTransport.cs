@@ -29,6 +29,9 @@ namespace DataManager
             request.AllowAutoRedirect = false;
 
             HttpWebResponse response = null;
+            // Each form counts and deletes only its own pictures, not those of earlier forms.
+            numImages = 0;
+            filesToDelete.Clear();
             try
             {
                 var requestPayload = loadPayload(fileinfo.getFilename());

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Xunit;
 
@@ -80,6 +81,40 @@ namespace DataManager.Tests
                 Assert.False(reply.canContinue());
                 Assert.False(Directory.Exists(server.Inbox) && Directory.EnumerateFiles(server.Inbox).Any());
                 Assert.True(File.Exists(first) && File.Exists(second) && File.Exists(picture));
+            }
+        }
+
+        [Fact]
+        public void RefusedFormKeepsItsPictureWhenALaterFormOfTheSendIsAccepted()
+        {
+            using (TestHome home = new TestHome())
+            using (HttpListener listener = new HttpListener())
+            {
+                Properties.Settings.Default.baseurl = string.Format("http://127.0.0.1:{0}/", StandInServer.FreePort());
+                listener.Prefixes.Add(Properties.Settings.Default.baseurl);
+                listener.Start();
+                Task server = Task.Run(() =>
+                {
+                    foreach (int code in new[] { 500, 200 })
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        context.Response.StatusCode = code;
+                        context.Response.Close();
+                    }
+                });
+                string refusedPicture = Path.Combine(home.Info.imagedir.FullName, "pic1.png");
+                string acceptedPicture = Path.Combine(home.Info.imagedir.FullName, "pic2.png");
+                File.WriteAllBytes(refusedPicture, Picture);
+                File.WriteAllBytes(acceptedPicture, Picture);
+                string refused = saveForm(home, "20261201T101010000.xml", true, refusedPicture);
+                string accepted = saveForm(home, "20261201T111111000.xml", true, acceptedPicture);
+
+                List<TransportResponse> replies = send(home, new List<string> { refused, accepted }, "demo");
+
+                Assert.True(server.Wait(5000));
+                Assert.Equal(new[] { HttpStatusCode.InternalServerError, HttpStatusCode.OK }, replies.Select(reply => reply.getCode()).ToArray());
+                Assert.True(File.Exists(refused) && File.Exists(refusedPicture));
+                Assert.False(File.Exists(accepted) || File.Exists(acceptedPicture));
             }
         }
     }

@@ -76,16 +76,22 @@ namespace DataManager.Tests
                 File.Copy(file, Path.Combine(DataDir, "files", Path.GetFileName(file)));
             }
             File.WriteAllText(Path.Combine(DataDir, "users.txt"), "demo:demo\n");
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             process = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(TestHome.Root, "stubs", "server", "server.py"), port, DataDir)) { UseShellExecute = false });
             for (int i = 0; i < 100 && !listening(port); i++)
             {
                 Thread.Sleep(100);
             }
             Properties.Settings.Default.baseurl = string.Format("http://127.0.0.1:{0}/", port);
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public string Inbox
