@@ -441,7 +441,7 @@ namespace DataManager
                 if (evt.KeyCode == Keys.Tab)
                 {
                     evt.SuppressKeyPress = true;
-                    textBox.Parent.Parent.SelectNextControl(textBox.Parent, !evt.Shift, true, true, true);
+                    textBox.Parent.Parent.SelectNextControl(textBox, !evt.Shift, true, true, true);
                 }
             };
             textBox.redoFontSize();
@@ -531,8 +531,8 @@ namespace DataManager
         }
 
         /// <summary>
-        /// Names the required areas that are left empty: text boxes without text and handwriting
-        /// without strokes.
+        /// Names the required areas that are left empty: text boxes without text, unticked check
+        /// boxes, handwriting without strokes, and radio groups with no button checked.
         /// </summary>
         private List<string> getMissingRequired()
         {
@@ -544,9 +544,15 @@ namespace DataManager
                     Control control = findControl(pageInstance.getLocalName(userArea.PageName));
                     if (userArea.getMRequired() && !userArea.getOmit() && control != null
                         && ((control is CustomTextBox && control.Text.Trim().Length == 0)
+                            || (control is CheckBox && !((CheckBox)control).Checked)
                             || (control is DrawPanel && ((HandwritingEntry)control.Tag).getStrokes().Count == 0)))
                     {
                         missing.Add(userArea.PageName);
+                    }
+                    else if (control is RadioButton && !userArea.getOmit() && pageInstance.getPage().getUserAreaGroups()[userArea.Key].getRequired()
+                        && !control.Parent.Controls.OfType<RadioButton>().Any(radio => radio.Checked) && !missing.Contains(userArea.Key))
+                    {
+                        missing.Add(userArea.Key);
                     }
                 }
             }

@@ -86,15 +86,16 @@ namespace DataManager.Tests
                 raise(pad.findControl("0.permit"), "OnKeyPress", space);
                 Assert.True(space.Handled);
 
+                Control client = pad.findControl("0.client");
+                Assert.Equal(Constants.REQUIRED_BACKGROUND, client.BackColor);
+                Assert.Equal(new List<string> { "client", "visitors", "weather", "agree" }, (List<string>)call(pad, "getMissingRequired"));
+
                 ((RadioButton)pad.findControl("0.weather_sun")).Checked = true;
                 ((RadioButton)pad.findControl("0.weather_rain")).Checked = true;
                 Assert.False(((RadioButton)pad.findControl("0.weather_sun")).Checked);
-
-                Control client = pad.findControl("0.client");
-                Assert.Equal(Constants.REQUIRED_BACKGROUND, client.BackColor);
-                Assert.Equal(new List<string> { "client", "visitors" }, (List<string>)call(pad, "getMissingRequired"));
                 client.Text = "Acme Storage";
                 pad.findControl("0.visitors").Text = "3";
+                ((CheckBox)pad.findControl("1.agree")).Checked = true;
                 Assert.Equal(Constants.REGULAR_BACKGROUND, client.BackColor);
                 Assert.Empty((List<string>)call(pad, "getMissingRequired"));
 
