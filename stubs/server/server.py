@@ -25,7 +25,7 @@ EXTENSIONS = (".xml", ".pad", ".png", ".autocomplete")
 DATA_DIR = "."
 inbox_lock = threading.Lock()
 inbox_count = 0
-delivered = set()  # (username, filename) of the partials already downloaded in this run
+delivered = {}  # username -> names of the partials that user downloaded in this run
 
 
 def md5_of(path):
@@ -122,7 +122,7 @@ class Handler(BaseHTTPRequestHandler):
             if kind == "partial" and not check_user(user):
                 return self.send(401, "Unauthorized")  # the client signs in and asks again
             folder = folder_for(kind, user)
-            skip = {name for who, name in delivered if who == user} if kind == "partial" else ()
+            skip = delivered.get(user, ()) if kind == "partial" else ()
             try:
                 files = needed_files(folder, payload, skip)
             except ET.ParseError:
@@ -130,7 +130,7 @@ class Handler(BaseHTTPRequestHandler):
             if action == "query":
                 return self.send(200, str(len(files)))
             if kind == "partial":
-                delivered.update((user, name) for name, _ in files)
+                delivered.setdefault(user, set()).update(name for name, _ in files)
             buf = io.BytesIO()
             with zipfile.ZipFile(buf, "w", zipfile.ZIP_DEFLATED) as z:
                 for name, fpath in files:

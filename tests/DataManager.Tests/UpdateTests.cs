@@ -19,9 +19,9 @@ namespace DataManager.Tests
             typeof(FileUpdateForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
         }
 
-        private static FileUpdateForm updateForm(TestHome home)
+        private static FileUpdateForm updateForm(TestHome home, DirectoryInfo updateDir, int checkForUpdate)
         {
-            FileUpdateForm form = new FileUpdateForm(new MainForm(home.Info), home.Info.paddir, true, 0);
+            FileUpdateForm form = new FileUpdateForm(new MainForm(home.Info), updateDir, true, checkForUpdate);
             Assert.NotEqual(IntPtr.Zero, form.Handle);
             return form;
         }
@@ -108,7 +108,7 @@ namespace DataManager.Tests
                 File.WriteAllText(stale, oldDefinition);
                 string download = Path.Combine(Path.GetTempPath(), "100.xml");
                 List<LocalFileEntry> entries = new List<LocalFileEntry> { new LocalFileEntry("100.xml", "100.xml") };
-                FileUpdateForm form = updateForm(home);
+                FileUpdateForm form = updateForm(home, home.Info.paddir, 0);
 
                 XDocument renamed = XDocument.Parse(oldDefinition);
                 renamed.Root.Element(Constants.xformName).Value = "Site visit 2";
@@ -145,8 +145,7 @@ namespace DataManager.Tests
                 File.Copy(sample, Path.Combine(server.DataDir, "partial", "demo", "visit_cobalt_works.xml"));
                 string[] pad = Directory.GetFiles(home.Info.paddir.FullName);
                 // The folder the main window hands to a partial check (CheckForUpdate 1).
-                FileUpdateForm form = new FileUpdateForm(new MainForm(home.Info), home.Info.partialdir, true, 1);
-                Assert.NotEqual(IntPtr.Zero, form.Handle);
+                FileUpdateForm form = updateForm(home, home.Info.partialdir, 1);
 
                 UpdateTransportResult result = new UpdateTransport(new AuthenticationResult("demo", "demo"), home.Info.partialdir, new MyAsyncContext(), 1).transportCompleted(form);
                 call(form, "updateFiles", result.getResponse());
