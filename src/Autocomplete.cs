@@ -186,8 +186,8 @@ namespace DataManager
 			string formId = filename.Substring(0, indexDot);
 			// For "123.xml" the id is "123", which gives "123.autocomplete" in paddir.
 			FileInfo autocompleteFile = new FileInfo( Path.Combine( paddir.FullName, formId + ".autocomplete" )) ;
-			// A read-only file is treated the same as a missing one and gives empty settings.
-			if (!autocompleteFile.Exists || autocompleteFile.IsReadOnly) {
+			// A read-only file is read like any other; only a missing one gives empty settings.
+			if (!autocompleteFile.Exists) {
 				AppEventLog.Log(string.Format("Missing or unable to read autocomplete file {0}", autocompleteFile.Name));
 				// unable to continue anyway so return immediately
 				return EMPTY;

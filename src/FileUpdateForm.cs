@@ -458,24 +458,24 @@ namespace DataManager
           foreach (SaveFileProperties saveFileProperties in StartupUtils.loadSaveFiles(parent.getAppDir(), parent.getFormDir()))
           {
             string addendumFnameInc = "";
-            if (saveFileProperties.getFormfile().Equals(fileInfoNew.Name))
+            if (saveFileProperties.getFormfile().Equals(fileInfo.Name))
             {
               // Within this entry, every saved form that uses the same form file shares the single
               // copy made the first time.
-              if (htReplacementFile.ContainsKey(fileInfoNew.Name))
+              if (htReplacementFile.ContainsKey(fileInfo.Name))
               {
-                addendumFnameInc = (string)htReplacementFile[fileInfoNew.Name];
+                addendumFnameInc = (string)htReplacementFile[fileInfo.Name];
               }
               else
               {
-                String formFname = fileInfoNew.Name;
+                String formFname = fileInfo.Name;
                 int pos = formFname.LastIndexOf('.');
                 string dateTimeStamp = "_" + DateTime.Now.ToString("yyyyMMddTHHmmss");
                 // For example, "tax.xml" at 14:30:05 on a given day becomes
                 // "tax_<yyyyMMddTHHmmss>.xml" and then ".bxml".
                 addendumFnameInc = formFname.Insert(pos, dateTimeStamp);
                 addendumFnameInc = addendumFnameInc.Replace(".xml", ".bxml");
-                htReplacementFile.Add(fileInfoNew.Name, addendumFnameInc);
+                htReplacementFile.Add(fileInfo.Name, addendumFnameInc);
                 string filenamebxml = Path.Combine(this.paddir.FullName, addendumFnameInc);
                 FileUtils.CopyFiles(fileInfo.ToString(), filenamebxml);
               }
@@ -501,7 +501,8 @@ namespace DataManager
             fileInfoNew.MoveTo(filename);
           }
         }
-        // Rename downloaded file
+        // Rename downloaded file, into its subfolder of PAD where the archive had one
+        fileInfo.Directory.Create();
         fileInfoNew.MoveTo(filename);
       }
       checkForNewPartials();

@@ -10,20 +10,12 @@ namespace DataManager
     {
         /// <summary>
         /// Deletes the destination first so the copy never fails on an existing file; a failed copy
-        /// is swallowed, which can leave no destination file at all.
+        /// throws, so the caller does not go on as if the copy existed.
         /// </summary>
         internal static void CopyFiles(string sourcePath, string destinationPath)
         {
             File.Delete(destinationPath);
-            try
-            {
-                File.Copy(sourcePath, destinationPath);
-            }
-            catch (Exception)
-            {
-
-                //ignore
-            }
+            File.Copy(sourcePath, destinationPath);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace DataManager
         {
             uri = Properties.Settings.Default.baseurl + "form_inputs";
             requestString = string.Format("source={0}&username={1}&password={2}&protocol=2&os={3}",
-                "MatrixDataManager", auth.getUsername(), auth.getPassword(), "Windows");
+                "MatrixDataManager", HttpUtility.UrlEncode(auth.getUsername()), HttpUtility.UrlEncode(auth.getPassword()), "Windows");
         }
 
         public TransportResponse submit(SaveFileProperties fileinfo)
@@ -144,7 +144,7 @@ namespace DataManager
                 }
 
                 // Remove Repeat Groups
-                if (page.Element("repeat_group") != null)
+                while (page.Element("repeat_group") != null)
                 {
                     page.Element("repeat_group").Remove();
                 }

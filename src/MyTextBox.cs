@@ -69,8 +69,8 @@ namespace DataManager
 				case 0x2111:
 					base.WndProc(ref m);
 					break;
-				// Paint is only drawn when wParam carries a device context; otherwise the message
-				// is dropped without calling the base.
+				// Paint is only drawn here when wParam carries a device context; otherwise the
+				// base handles the message, so the window is validated.
 				case WM_PAINT:
 					if (m.WParam.ToInt32() != 0) // already painted
 						// We paint text on top of the image. Otherwise we need a clipping with GetTextMetrics etc. (see http://www.codeproject.com/KB/vb/dotnetlabeltransparent.aspx)
@@ -82,6 +82,8 @@ namespace DataManager
 						}
 						paintBackground(m.WParam, foreColor);
 					}
+					else
+						base.WndProc(ref m);
 					break;
 				default:
 					base.WndProc(ref m);

@@ -101,7 +101,6 @@ namespace DataManager
                                 // Make sure to use client name if set. This is a special case
                                 if(localName == "0.client" && valueControl.Text == "")
                                 {
-                                    valueControl.Text = "{client}";
 				    result.Replace(@"{" + localname + @"}", valueControl.Text);
 				    found = true;
 				    break;

@@ -12,13 +12,15 @@ namespace DataManager
         private readonly int ns;
 
 	/// <summary>
-	/// The removable and repeatable flags are never set here, so they always read false.
+	/// The removable and repeatable flags are taken from the page.
 	/// </summary>
 	public PageInstance(Page page, string address, int ns)
         {
 	    this.address = address;
 	    this.ns = ns;
 	    this.page = page;
+	    this.removable = page.getRemovable();
+	    this.repeatable = page.getRepeatable();
         }
 
         /// <summary>

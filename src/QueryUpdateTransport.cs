@@ -17,7 +17,7 @@ namespace DataManager
         public QueryUpdateTransport(string username, DirectoryInfo paddir, int CheckForUpdate)
         {
             requestString = string.Format("source={0}&username={1}&os={2}&protocol=2",
-                "MatrixDataManager", username, "Windows");
+                "MatrixDataManager", HttpUtility.UrlEncode(username), "Windows");
 
             this.paddir = paddir;
 

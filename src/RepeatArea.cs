@@ -1047,8 +1047,10 @@ namespace DataManager
         private Control createDecimalControl(UserArea userArea)
         {
             globalTextBox = new CustomTextBox();
+            globalTextBox.KeyPress += common_decimalTextBox_KeyPress;
             if (userArea.getMRequired())
             {
+                globalTextBox.TextChanged += common_requiredTextBox_TextChanged;
                 globalTextBox.BackColor = Constants.REQUIRED_BACKGROUND;
             }
             return globalTextBox;
@@ -2063,7 +2065,7 @@ namespace DataManager
             }
             else if ((dateTimePicker1.Value.Minute - curr) == -1)
             {
-                dateTimePicker1.Value = dateTimePicker1.Value.AddMinutes((-1 * minuteIncrement) - 1);
+                dateTimePicker1.Value = dateTimePicker1.Value.AddMinutes((-1 * minuteIncrement) + 1);
             }
             // refTime must be updated after every change, or the next ±1 test compares against a
             // stale minute.
@@ -2496,9 +2498,9 @@ namespace DataManager
             UserArea userArea = ((ControlTag)control.Tag).UserArea;
             if (userArea != null && userArea.getMRequired())
             {
-                // Marks required boxes that loaded a value. Add throws if the same name is loaded
-                // twice.
-                textBoxValues.Add(control.Name, value);
+                // Marks required boxes that loaded a value; loading the same name again overwrites
+                // the entry.
+                textBoxValues[control.Name] = value;
             }
         }
 

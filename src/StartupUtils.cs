@@ -15,15 +15,29 @@ namespace DataManager
     {
         /// <summary>
         /// Runs doStartup on a thread-pool thread through the delegate's BeginInvoke, so the splash
-        /// keeps fading and repainting while folders are made and files are read. No EndInvoke is
-        /// called, so an exception thrown in doStartup is never seen here and setInfo is never
-        /// reached.
+        /// keeps fading and repainting while folders are made and files are read. An exception
+        /// thrown in doStartup is shown, and the splash closes without a StartupInfo.
         /// </summary>
         public static void startup(SplashScreen splash)
         {
             startupDelegate w = new startupDelegate(doStartup);
 
-            w.BeginInvoke(splash, null, null);
+            w.BeginInvoke(splash, result =>
+            {
+                try
+                {
+                    w.EndInvoke(result);
+                }
+                catch (Exception e)
+                {
+                    // Shown over the splash on its own thread, then the splash closes.
+                    splash.Invoke(new MethodInvoker(() =>
+                    {
+                        MessageBox.Show(splash, e.Message, "Startup failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        splash.Close();
+                    }));
+                }
+            }, null);
         }
 
         /// <summary>
@@ -131,7 +145,7 @@ namespace DataManager
                             {
                                 if(!serverUrl.Trim().EndsWith("/"))
                                 {
-                                    serverUrl = serverUrl.Trim();
+                                    serverUrl = serverUrl.Trim() + "/";
                                 }
                              DataManager.Properties.Settings.Default.baseurl = serverUrl;
                              DataManager.Properties.Settings.Default.Save();

@@ -73,11 +73,14 @@ namespace DataManager {
                     }
                 }
             }
-
+            catch (Exception e)
+            {
+                // A form that cannot be read or sent stops the run and is reported as not sent.
+                replies.Add(new TransportResponse(null, System.Net.HttpStatusCode.BadRequest, e.Message));
+            }
             finally
             {
-                // Set in finally so the replies gathered so far are returned even when a submit
-                // throws. Such an exception is still raised on the worker thread.
+                // Set in finally so the replies gathered so far are returned with it.
                 this.Tag = replies;
                 this.Invoke(new completedDelegate(completed), new object[] { });
             }

@@ -21,7 +21,7 @@ namespace DataManager
             int CheckForUpdate)
         {
             requestString = string.Format("source={0}&username={1}&password={2}&protocol=2&os={3}",
-                "MatrixDataManager", auth.getUsername(), auth.getPassword(), "Windows");
+                "MatrixDataManager", HttpUtility.UrlEncode(auth.getUsername()), HttpUtility.UrlEncode(auth.getPassword()), "Windows");
 
             switch (CheckForUpdate)
             {
@@ -156,6 +156,11 @@ namespace DataManager
 
                     var data = new byte[4096];
                     var directory = Path.GetDirectoryName(path);
+                    Directory.CreateDirectory(directory);
+                    if (theEntry.IsDirectory)
+                    {
+                        continue;
+                    }
                     using (var m = File.Create(path))
                     {
                         StreamUtils.Copy(s, m, data);

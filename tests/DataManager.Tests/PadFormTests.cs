@@ -89,6 +89,10 @@ namespace DataManager.Tests
                 Control client = pad.findControl("0.client");
                 Assert.Equal(Constants.REQUIRED_BACKGROUND, client.BackColor);
                 Assert.Equal(new List<string> { "client", "visitors", "weather", "agree" }, (List<string>)call(pad, "getMissingRequired"));
+                // An empty client leaves its placeholder out of the title and the box empty.
+                call(pad, "save", false);
+                Assert.Equal("Visit  " + DateTime.Now.ToString("dd/MM/yy"), new SaveFileProperties(home.Info.appdir, home.Info.formdir.GetFiles().Single()).getDisplay());
+                Assert.Equal("", client.Text);
 
                 ((RadioButton)pad.findControl("0.weather_sun")).Checked = true;
                 ((RadioButton)pad.findControl("0.weather_rain")).Checked = true;
@@ -173,6 +177,7 @@ namespace DataManager.Tests
                     Assert.Single(((HandwritingEntry)signature.Tag).getStrokes());
 
                     ControlTag gallery = (ControlTag)pad.findControl("1.photos").Tag;
+                    Assert.True(gallery.PageInstance.getrepeatable() && gallery.PageInstance.getremovable());
                     gallery.UserArea.addedImagesDict[gallery.PageInstance.getNS()] = new List<string> { picture };
                     call(pad, "showPage", 1);
                     call(pad, "addPage");

@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
 
@@ -21,6 +23,24 @@ namespace DataManager.Tests
         private static void call(RepeatArea repeatArea, string name, params object[] args)
         {
             typeof(RepeatArea).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(repeatArea, args);
+        }
+
+        private static void raise(Control control, string name, EventArgs args)
+        {
+            typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { args });
+        }
+
+        /// <summary>
+        /// Makes the sample row's quantity a required decimal field in this app home.
+        /// </summary>
+        private static void requireDecimalQuantity(TestHome home)
+        {
+            string pad = Path.Combine(home.Info.paddir.FullName, "100.pad");
+            XDocument document = XDocument.Load(pad);
+            XElement quantity = document.Descendants(Constants.xuserarea).Single(ua => (string)ua.Attribute(Constants.attrName) == "item_qty");
+            quantity.Elements(Constants.xapplication_info).Single(info => (string)info.Attribute(Constants.attrName) == "mfield").SetAttributeValue(Constants.attrValue, "decimal");
+            quantity.Add(new XElement(Constants.xapplication_info, new XAttribute(Constants.attrName, "mrequired"), new XAttribute(Constants.attrValue, "true")));
+            document.Save(pad);
         }
 
         private static XElement save(RepeatArea repeatArea)
@@ -46,12 +66,19 @@ namespace DataManager.Tests
         {
             using (TestHome home = new TestHome())
             {
+                requireDecimalQuantity(home);
                 FormProperties formProperties = home.Form;
                 XElement saved;
                 using (RepeatArea repeatArea = open(home, formProperties, 2, null))
                 {
                     repeatArea.findControl("0.1-item_desc").Text = "Ladder";
-                    repeatArea.findControl("1.2-item_qty").Text = "5";
+                    Control quantity = repeatArea.findControl("1.2-item_qty");
+                    KeyPressEventArgs letter = new KeyPressEventArgs('a');
+                    raise(quantity, "OnKeyPress", letter);
+                    Assert.True(letter.Handled);
+                    Assert.Equal(Constants.REQUIRED_BACKGROUND, quantity.BackColor);
+                    quantity.Text = "5";
+                    Assert.Equal(Constants.REGULAR_BACKGROUND, quantity.BackColor);
                     call(repeatArea, "button1_Click", null, EventArgs.Empty);
                     call(repeatArea, "button1_Click", null, EventArgs.Empty);
                     saved = save(repeatArea);
@@ -70,6 +97,23 @@ namespace DataManager.Tests
                     call(repeatArea, "delete_button_clicked", deleteFirst, EventArgs.Empty);
                     Assert.Single(save(repeatArea).Elements("repeat_child"));
                 }
+            }
+        }
+
+        [Fact]
+        public void TimePickerStepsDownByOneIncrement()
+        {
+            using (TestHome home = new TestHome())
+            using (RepeatArea repeatArea = open(home, home.Form, 1, null))
+            {
+                repeatArea.findControl("0.1-itemtime_hh").Text = "10";
+                repeatArea.findControl("0.1-itemtime_mm").Text = "15";
+                call(repeatArea, "TimeClick", repeatArea.findControl("0.1-itemtime_mm"), null);
+                DateTimePicker picker = (DateTimePicker)typeof(RepeatArea).GetField("dateTimePicker1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(repeatArea);
+
+                picker.Value = picker.Value.AddMinutes(-1);
+
+                Assert.Equal(new TimeSpan(10, 14, 0), picker.Value.TimeOfDay);
             }
         }
     }

@@ -22,13 +22,15 @@ namespace DataManager.Tests
                 new XElement(Constants.xpages, new XElement(Constants.xpage, new XAttribute(Constants.attrAddress, "p2"),
                     new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "inspector"), "Ann"),
                     new XElement("repeat_group", new XElement("repeat_parent", new XElement("repeat_child",
-                        new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "item_desc"), "Filter"))))))).Save(path);
+                        new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "item_desc"), "Filter")))),
+                    new XElement("repeat_group", new XElement("repeat_parent", new XElement("repeat_child",
+                        new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, "note"), "Dusty"))))))).Save(path);
             return path;
         }
 
-        private static List<TransportResponse> send(TestHome home, List<string> forms, string password)
+        private static List<TransportResponse> send(TestHome home, List<string> forms, string password, string username = "demo")
         {
-            using (TransportProgressForm progress = new TransportProgressForm(home.Info.appdir, forms, Properties.Settings.Default.baseurl, new AuthenticationResult("demo", password)))
+            using (TransportProgressForm progress = new TransportProgressForm(home.Info.appdir, forms, Properties.Settings.Default.baseurl, new AuthenticationResult(username, password)))
             {
                 progress.ShowDialog();
                 return (List<TransportResponse>)progress.Tag;
@@ -46,7 +48,7 @@ namespace DataManager.Tests
                 string completed = saveForm(home, "20261201T101010000.xml", true, picture);
                 string draft = saveForm(home, "20261201T111111000.xml", false, "");
 
-                TransportResponse reply = send(home, new List<string> { completed, draft }, "demo").Single();
+                TransportResponse reply = send(home, new List<string> { completed, draft }, StandInServer.SpecialPassword, StandInServer.SpecialUser).Single();
 
                 Assert.Equal(HttpStatusCode.OK, reply.getCode());
                 XElement form = XDocument.Load(Directory.GetFiles(server.Inbox).Single()).Root;
@@ -56,7 +58,7 @@ namespace DataManager.Tests
                 Assert.Equal(Convert.ToBase64String(Picture), image.Value);
                 Assert.Equal("pic1.png", (string)image.Attribute(Constants.attrFilename));
                 XElement page = form.Element(Constants.xpages).Element(Constants.xpage);
-                Assert.Equal(new[] { "inspector", "item_desc" }, page.Elements(Constants.xuserarea).Select(ua => (string)ua.Attribute(Constants.attrName)));
+                Assert.Equal(new[] { "inspector", "item_desc", "note" }, page.Elements(Constants.xuserarea).Select(ua => (string)ua.Attribute(Constants.attrName)));
                 Assert.Empty(form.Descendants("repeat_group"));
                 Assert.False(File.Exists(completed));
                 Assert.False(File.Exists(picture));
@@ -81,6 +83,23 @@ namespace DataManager.Tests
                 Assert.False(reply.canContinue());
                 Assert.False(Directory.Exists(server.Inbox) && Directory.EnumerateFiles(server.Inbox).Any());
                 Assert.True(File.Exists(first) && File.Exists(second) && File.Exists(picture));
+            }
+        }
+
+        [Fact]
+        public void AFormThatCannotBeReadIsReportedAsNotSentAndKept()
+        {
+            using (TestHome home = new TestHome())
+            {
+                string broken = saveForm(home, "20261201T101010000.xml", true, "");
+                XDocument document = XDocument.Load(broken);
+                document.Root.Element(Constants.ximages).Remove();
+                document.Save(broken);
+
+                TransportResponse reply = send(home, new List<string> { broken }, "demo").Single();
+
+                Assert.Equal(HttpStatusCode.BadRequest, reply.getCode());
+                Assert.True(File.Exists(broken));
             }
         }
 

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
 
@@ -32,10 +34,72 @@ namespace DataManager.Tests
         }
 
         [Fact]
+        public void AMalformedDefinitionIsReportedAndTheSplashClosesWithoutStartupInfo()
+        {
+            string dataHome = Path.Combine(Path.GetTempPath(), "dm-xdg-" + Guid.NewGuid().ToString("N"));
+            string before = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Directory.CreateDirectory(Path.Combine(dataHome, "DataManager", "PAD"));
+            File.WriteAllText(Path.Combine(dataHome, "DataManager", "PAD", "100.xml"), "<form><form_name>");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+            bool reported = false;
+            try
+            {
+                using (SplashScreen splash = new SplashScreen())
+                using (Timer watch = new Timer { Interval = 100 })
+                {
+                    DateTime giveUp = DateTime.Now.AddSeconds(20);
+                    watch.Tick += (sender, e) =>
+                    {
+                        // The timer goes on ticking while the message box is up, and answers it.
+                        Form message = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Startup failed");
+                        if (message != null)
+                        {
+                            reported = true;
+                            message.Close();
+                        }
+                        else if (DateTime.Now > giveUp)
+                        {
+                            splash.Close();
+                        }
+                    };
+                    watch.Start();
+                    splash.ShowDialog();
+                    Assert.True(reported);
+                    Assert.Null(splash.Tag);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", before);
+                Directory.Delete(dataHome, true);
+            }
+        }
+
+        [Fact]
+        public void AServerUrlWithoutATrailingSlashGetsOne()
+        {
+            string settings = Path.Combine(Application.StartupPath, "settings.properties");
+            string before = Properties.Settings.Default.baseurl;
+            File.WriteAllText(settings, "<preferences><serverUrl> http://127.0.0.1:8080 </serverUrl></preferences>");
+            try
+            {
+                StartupUtils.updateClientPreferences();
+                Assert.Equal("http://127.0.0.1:8080/", Properties.Settings.Default.baseurl);
+            }
+            finally
+            {
+                File.Delete(settings);
+                Properties.Settings.Default.baseurl = before;
+            }
+        }
+
+        [Fact]
         public void AutocompleteReaderReadsTheSampleForm()
         {
             using (TestHome home = new TestHome())
             {
+                // Deployed files are often read-only; they are read all the same.
+                File.SetAttributes(Path.Combine(home.Info.paddir.FullName, "100.autocomplete"), FileAttributes.ReadOnly);
                 AutocompleteData data = AutocompleteDataReader.read(home.Info.paddir, home.Form);
 
                 Assert.True(data.hasField("client"));

@@ -65,6 +65,8 @@ namespace DataManager.Tests
     /// </summary>
     public sealed class StandInServer : IDisposable
     {
+        public const string SpecialUser = "d&mo";
+        public const string SpecialPassword = "p+%=&x";
         public readonly string DataDir = Path.Combine(Path.GetTempPath(), "dm-server-" + Guid.NewGuid().ToString("N"));
         private readonly Process process;
 
@@ -75,7 +77,8 @@ namespace DataManager.Tests
             {
                 File.Copy(file, Path.Combine(DataDir, "files", Path.GetFileName(file)));
             }
-            File.WriteAllText(Path.Combine(DataDir, "users.txt"), "demo:demo\n");
+            // The second user's name and password hold characters that form encoding must escape.
+            File.WriteAllText(Path.Combine(DataDir, "users.txt"), "demo:demo\n" + SpecialUser + ":" + SpecialPassword + "\n");
             int port = FreePort();
             process = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(TestHome.Root, "stubs", "server", "server.py"), port, DataDir)) { UseShellExecute = false });
             for (int i = 0; i < 100 && !listening(port); i++)

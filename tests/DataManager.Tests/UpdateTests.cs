@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using ICSharpCode.SharpZipLib.Zip;
 using System.Xml.Linq;
 using Xunit;
 
@@ -51,6 +53,8 @@ namespace DataManager.Tests
                     Directory.CreateDirectory(Path.Combine(server.DataDir, "partial", "demo"));
                     File.WriteAllText(Path.Combine(server.DataDir, "partial", "demo", "p1.xml"), "<form/>");
                     Assert.Equal(1, new QueryUpdateTransport("demo", empty.Info.paddir, 1).requiresUpdate().getUpdates());
+                    // The partial check asks for a known user, so the name must reach the server whole.
+                    Assert.True(new QueryUpdateTransport(StandInServer.SpecialUser, empty.Info.paddir, 1).requiresUpdate().hasUpdates());
                 }
                 using (TestHome full = new TestHome(true))
                 {
@@ -83,6 +87,8 @@ namespace DataManager.Tests
                         Assert.Equal(File.ReadAllBytes(Path.Combine(TestHome.SampleFiles, name)), File.ReadAllBytes(Path.Combine(Path.GetTempPath(), name)));
                     }
 
+                    Assert.True(new UpdateTransport(new AuthenticationResult(StandInServer.SpecialUser, StandInServer.SpecialPassword), home.Info.paddir, new MyAsyncContext(), 0).transportCompleted(form).hasResult());
+
                     UpdateTransportResult refused = new UpdateTransport(new AuthenticationResult("demo", "wrong"), home.Info.paddir, new MyAsyncContext(), 0).transportCompleted(form);
 
                     Assert.False(refused.hasResult());
@@ -106,8 +112,9 @@ namespace DataManager.Tests
                 saveForm(saved, "100.xml");
                 string stale = Path.Combine(pad, "100_20200101T000000.bxml");
                 File.WriteAllText(stale, oldDefinition);
-                string download = Path.Combine(Path.GetTempPath(), "100.xml");
-                List<LocalFileEntry> entries = new List<LocalFileEntry> { new LocalFileEntry("100.xml", "100.xml") };
+                // The download may land under another name than the definition it replaces.
+                string download = Path.Combine(Path.GetTempPath(), "dl-100.xml");
+                List<LocalFileEntry> entries = new List<LocalFileEntry> { new LocalFileEntry("100.xml", "dl-100.xml") };
                 FileUpdateForm form = updateForm(home, home.Info.paddir, 0);
 
                 XDocument renamed = XDocument.Parse(oldDefinition);
@@ -131,6 +138,45 @@ namespace DataManager.Tests
                 Assert.Equal(backup, formfileOf(saved));
                 Assert.Equal("101.pad", new FormProperties(new FileInfo(Path.Combine(pad, "100.xml"))).getPadfiles().Single());
                 Assert.False(File.Exists(download));
+            }
+        }
+
+        [Fact]
+        public void ArchiveEntriesInASubfolderAreInstalledInThatSubfolderOfPad()
+        {
+            using (TestHome home = new TestHome(false))
+            using (HttpListener listener = new HttpListener())
+            {
+                Properties.Settings.Default.baseurl = string.Format("http://127.0.0.1:{0}/", StandInServer.FreePort());
+                listener.Prefixes.Add(Properties.Settings.Default.baseurl);
+                listener.Start();
+                Task server = Task.Run(() =>
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    using (ZipOutputStream zip = new ZipOutputStream(context.Response.OutputStream))
+                    {
+                        zip.PutNextEntry(new ZipEntry("extra/"));
+                        zip.PutNextEntry(new ZipEntry("extra/logo.png"));
+                        zip.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                    }
+                    context.Response.Close();
+                });
+                FileUpdateForm form = updateForm(home, home.Info.paddir, 0);
+                try
+                {
+                    UpdateTransportResult result = new UpdateTransport(new AuthenticationResult("demo", "demo"), home.Info.paddir, new MyAsyncContext(), 0).transportCompleted(form);
+                    Assert.True(server.Wait(5000));
+                    call(form, "updateFiles", result.getResponse());
+
+                    Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(home.Info.paddir.FullName, "extra", "logo.png")));
+                }
+                finally
+                {
+                    if (Directory.Exists(Path.Combine(Path.GetTempPath(), "extra")))
+                    {
+                        Directory.Delete(Path.Combine(Path.GetTempPath(), "extra"), true);
+                    }
+                }
             }
         }
 
