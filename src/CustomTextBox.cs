@@ -105,9 +105,14 @@ namespace DataManager
             while ((currentStrSize.Width > currentWidth || currentStrSize.Height > currentHeight) && (currentFontSize > 5))
             {
                 currentFontSize--;
+                currentFont.Dispose();
                 currentFont = new Font("Segoe", currentFontSize);
                 currentStrSize = g.MeasureString(text, currentFont);
             }
+            currentFont.Dispose();
+            // Only a Graphics made here is released; the form's shared one stays.
+            if (myForm == null)
+                g.Dispose();
 
             return currentFontSize;
         }

@@ -618,8 +618,8 @@ namespace DataManager
         }
         catch
         {
-          // One unreadable saved form stops the loop, so the remaining entries are not updated.
-          return;
+          // An unreadable saved form is skipped; the remaining entries are still updated.
+          continue;
         }
         
         XElement element = xDocument.Element(Constants.xform).Element(Constants.xformfile);

@@ -99,9 +99,8 @@ namespace DataManager
       }
       else
       {
-        // The value set here is overwritten a few lines down by the Max, so a form with no
-        // sequence element and no .seq file ends with 0, not 1.
-        this.sequenceNumber = 1;
+        // A form with no sequence element starts at 1, unless its .seq file holds more.
+        sequencenumber = 1;
       }
       string seqFilename = fullFilename + ".seq";
       if (System.IO.File.Exists(seqFilename))

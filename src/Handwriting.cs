@@ -178,12 +178,7 @@ namespace DataManager
         public void clear()
         {
             strokes.Clear();
-            if (display != null)
-            {
-                display.Dispose();
-            }
-
-            display = new Bitmap(size.Width, size.Height);
+            InitDrawingArea(required, false);
             updateDisplay();
         }
 
@@ -192,6 +187,10 @@ namespace DataManager
             size.Width = newSize.Width;
             size.Height = newSize.Height;
 
+            if (display != null)
+            {
+                display.Dispose();
+            }
             display = new Bitmap(newSize.Width, newSize.Height);
             display.MakeTransparent(Color.Pink);
 

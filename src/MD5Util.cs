@@ -38,10 +38,13 @@ namespace DataManager
 
         public static string getMD5(string input)
         {
-            var provider = new MD5CryptoServiceProvider();
             var test = Encoding.UTF8.GetBytes(input);
 
-            var result = provider.ComputeHash(test);
+            byte[] result;
+            using (var provider = new MD5CryptoServiceProvider())
+            {
+                result = provider.ComputeHash(test);
+            }
 
             var str0 = new StringBuilder();
             foreach (var b in result)

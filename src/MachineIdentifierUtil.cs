@@ -26,7 +26,7 @@ namespace DataManager
                 var properties2 = adapter.GetIPProperties();
 
                 var mac = adapter.GetPhysicalAddress();
-                if (mac.ToString() != null)
+                if (mac.ToString() != "")
                 {
                     items.Add(mac.ToString());
                 }

@@ -40,9 +40,11 @@ namespace DataManager
                        (currentFontSize > 5))
                 {
                     currentFontSize--;
+                    currentFont.Dispose();
                     currentFont = new Font("Segoe", currentFontSize);
                     currentStrSize = TextRenderer.MeasureText(Text, currentFont);
                 }
+                currentFont.Dispose();
 
                 // Text that still overflows at the smallest size is drawn blue to mark it.
                 if (currentStrSize.Width > currentWidth || currentStrSize.Height > currentHeight)

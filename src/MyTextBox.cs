@@ -157,7 +157,8 @@ namespace DataManager
 				}
 
 				using (SolidBrush brush = new SolidBrush(c))
-					graph.DrawString(Text, Font, brush, 0, 0, new StringFormat());
+				using (StringFormat format = new StringFormat())
+					graph.DrawString(Text, Font, brush, 0, 0, format);
 			}
 		}
 

@@ -332,8 +332,8 @@ namespace DataManager
 					}
 					catch
 					{ 
-						// An unparsable increment becomes 99999, not the starting value 1.
-						increment = 99999;
+						// An unparsable increment keeps the starting value 1.
+						increment = 1;
 					}
 				}
 				//handwriting; default true

@@ -161,9 +161,11 @@ namespace DataManager
                 }
                 int croppedImageHeight = (repeatTop - imageOffsetY) * croppedBitmap.Height / scaleImageHeight;
                 int cropImageLeft = (repeatLeft - imageOffsetX) * croppedBitmap.Width / scaleImageWidth;
-                // croppedBitmap is replaced by the row crop. Any later crop must start from the
-                // full page again.
+                // croppedBitmap is replaced by the row crop, and the full page it was cut from is
+                // released. Any later crop must load the full page again.
+                Bitmap fullBitmap = croppedBitmap;
                 croppedBitmap = croppedBitmap.Clone(new Rectangle(cropImageLeft, croppedImageHeight, repeatWidth * croppedBitmap.Width / scaleImageWidth, repeatHeight * croppedBitmap.Height / scaleImageHeight), System.Drawing.Imaging.PixelFormat.Undefined);
+                fullBitmap.Dispose();
 
             }
             catch (Exception e)

@@ -99,7 +99,8 @@ namespace DataManager
                 // an 800-wide panel gives 1120.
                 Height = (int)((float)(totalHeight * this.Width) / (float)scaleWidth);
                 // The background bitmap keeps the image's own pixel size; stretching does the
-                // scaling on screen.
+                // scaling on screen. A background built before is released first.
+                if (background != null) background.Dispose();
                 background = new Bitmap(scaleWidth, scaleHeight);
                 backgroundGraphic = Graphics.FromImage(background);
                 totalHeight = 0;
