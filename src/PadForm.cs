@@ -44,7 +44,7 @@ namespace DataManager
         private CustomTextBox pickerTextBox;
         private ListBox listbox = new ListBox();
         readonly Stack<Panel> undoDrawing = new Stack<Panel>();
-        readonly Stack<RedoDrawingingInfo> redoDrawing = new Stack<RedoDrawingingInfo>();
+        readonly Stack<RedoDrawingInfo> redoDrawing = new Stack<RedoDrawingInfo>();
         private readonly ToolTip toolTip1 = new ToolTip();
         private readonly Panel pagesPanel = new Panel();
         private readonly ToolStripLabel pageLabel = new ToolStripLabel();
@@ -998,7 +998,7 @@ namespace DataManager
         {
             if (undoDrawing.Count > 0)
             {
-                RedoDrawingingInfo item = new RedoDrawingingInfo();
+                RedoDrawingInfo item = new RedoDrawingInfo();
                 item.Panel = undoDrawing.Pop();
                 item.Stroke = ((HandwritingEntry)item.Panel.Tag).pop();
                 redoDrawing.Push(item);
@@ -1011,7 +1011,7 @@ namespace DataManager
         {
             if (redoDrawing.Count > 0)
             {
-                RedoDrawingingInfo item = redoDrawing.Pop();
+                RedoDrawingInfo item = redoDrawing.Pop();
                 ((HandwritingEntry)item.Panel.Tag).push(item.Stroke);
                 undoDrawing.Push(item.Panel);
                 item.Panel.Invalidate();

@@ -55,7 +55,7 @@ namespace DataManager
         private string imageFileName;
         readonly Stack<Panel> undoDrawing = new Stack<Panel>();
 
-        readonly Stack<RedoDrawingingInfo> redoDrawing = new Stack<RedoDrawingingInfo>();
+        readonly Stack<RedoDrawingInfo> redoDrawing = new Stack<RedoDrawingInfo>();
 
         public RepeatArea(RepeatGroup repeatGroup, UserArea userarea, string image, string _appdir, int num_child,
                           XElement parentElement, int imageOffsetX, int imageOffsetY, DirectoryInfo imageDir, int scaleImageWidth, int scaleImageHeight, string address, IDictionary<string, UserArea> dict)
@@ -2197,7 +2197,7 @@ namespace DataManager
         {
             if (undoDrawing.Count > 0)
             {
-                RedoDrawingingInfo item = new RedoDrawingingInfo();
+                RedoDrawingInfo item = new RedoDrawingInfo();
                 item.Panel = undoDrawing.Pop();
                 HandwritingEntry handwritingEntry = (HandwritingEntry)item.Panel.Tag;
                 item.Stroke = handwritingEntry.pop();
@@ -2213,7 +2213,7 @@ namespace DataManager
         {
             if (redoDrawing.Count > 0)
             {
-                RedoDrawingingInfo item = redoDrawing.Pop();
+                RedoDrawingInfo item = redoDrawing.Pop();
                 HandwritingEntry handwritingEntry = (HandwritingEntry)item.Panel.Tag;
                 handwritingEntry.push(item.Stroke);
                 undoDrawing.Push(item.Panel);

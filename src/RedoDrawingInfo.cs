@@ -5,7 +5,7 @@ namespace DataManager
     /// <summary>
     /// Pairs a stroke with the panel it was drawn on.
     /// </summary>
-    internal class RedoDrawingingInfo
+    internal class RedoDrawingInfo
     {
         public Panel Panel { get; set; }
 
