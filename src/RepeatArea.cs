@@ -57,20 +57,20 @@ namespace DataManager
 
         readonly Stack<RedoDrawingInfo> redoDrawing = new Stack<RedoDrawingInfo>();
 
-        public RepeatArea(RepeatGroup repeatGroup, UserArea userarea, string image, string _appdir, int num_child,
+        public RepeatArea(RepeatGroup repeatGroup, UserArea userarea, string imageFileName, string _appdir, int num_child,
                           XElement parentElement, int imageOffsetX, int imageOffsetY, DirectoryInfo imageDir, int scaleImageWidth, int scaleImageHeight, string address, IDictionary<string, UserArea> dict)
         {
             // The image is first looked up by file name under the PAD folder. If that fails, it
             // falls back to address + ".png" in the same folder.
-            FileInfo mxpFile = new FileInfo(_appdir + Path.DirectorySeparatorChar + "PAD" + Path.DirectorySeparatorChar + image);
+            FileInfo imageFile = new FileInfo(_appdir + Path.DirectorySeparatorChar + "PAD" + Path.DirectorySeparatorChar + imageFileName);
             try
             {
-                croppedBitmap = new Bitmap(mxpFile.FullName);
+                croppedBitmap = new Bitmap(imageFile.FullName);
             }
             catch (Exception e)
             {
-                mxpFile = new FileInfo(_appdir + Path.DirectorySeparatorChar + "PAD" + Path.DirectorySeparatorChar + address + ".png");
-                croppedBitmap = new Bitmap(mxpFile.FullName);
+                imageFile = new FileInfo(_appdir + Path.DirectorySeparatorChar + "PAD" + Path.DirectorySeparatorChar + address + ".png");
+                croppedBitmap = new Bitmap(imageFile.FullName);
             }
 
             this.repeatGroup = repeatGroup;
@@ -81,7 +81,7 @@ namespace DataManager
             this.repeatGroup = repeatGroup;
             this.num_child = num_child;
             this.parentElement = parentElement;
-            imageFileName = image;
+            this.imageFileName = imageFileName;
             dictionary = dict;
             backUpDict = new Dictionary<string, UserArea>();
 
@@ -96,12 +96,12 @@ namespace DataManager
                 // Converts form coordinates into pixels of the loaded bitmap. Example: top 300,
                 // offset 100, bitmap height 2000, scaleImageHeight 1000 gives (300-100)*2000/1000
                 // = 400.
-                int headerCroppedHeight = (repeatGroup.getTop() - imageOffsetY) * croppedBitmap.Height / scaleImageHeight;
-                int headercropLeft = (repeatGroup.getLeft() - imageOffsetX) * croppedBitmap.Width / scaleImageWidth;
+                int headerCropTop = (repeatGroup.getTop() - imageOffsetY) * croppedBitmap.Height / scaleImageHeight;
+                int headerCropLeft = (repeatGroup.getLeft() - imageOffsetX) * croppedBitmap.Width / scaleImageWidth;
 
                 // The header strip uses the whole group rectangle. The row image below uses the
                 // computed repeat bounds.
-                croppedHeaderBitmap = croppedBitmap.Clone(new Rectangle(headercropLeft, headerCroppedHeight, repeatGroup.getWidth() * croppedBitmap.Width / scaleImageWidth, repeatGroup.getHeight() * croppedBitmap.Height / scaleImageHeight), System.Drawing.Imaging.PixelFormat.Undefined);
+                croppedHeaderBitmap = croppedBitmap.Clone(new Rectangle(headerCropLeft, headerCropTop, repeatGroup.getWidth() * croppedBitmap.Width / scaleImageWidth, repeatGroup.getHeight() * croppedBitmap.Height / scaleImageHeight), System.Drawing.Imaging.PixelFormat.Undefined);
                 panel1.BackgroundImageLayout = ImageLayout.Stretch;
                 // With a background group, the row bounds are the group rectangle. Otherwise they
                 // are the union of the children's rectangles. The 999999 start values let the
@@ -119,9 +119,9 @@ namespace DataManager
                 {
 
 
-                    foreach (RepeatChild repeaChild in repeatGroup.getRepeatChildren())
+                    foreach (RepeatChild repeatChild in repeatGroup.getRepeatChildren())
                     {
-                        string childName = repeaChild.getUserArea();
+                        string childName = repeatChild.getUserArea();
                         UserArea childUserArea;
                         try
                         {
@@ -159,12 +159,12 @@ namespace DataManager
                     // Header height keeps the group's aspect ratio at the panel width.
                     headerHeight = panel1.Width * repeatGroup.getHeight() / repeatGroup.getWidth();
                 }
-                int croppedImageHeight = (repeatTop - imageOffsetY) * croppedBitmap.Height / scaleImageHeight;
+                int cropImageTop = (repeatTop - imageOffsetY) * croppedBitmap.Height / scaleImageHeight;
                 int cropImageLeft = (repeatLeft - imageOffsetX) * croppedBitmap.Width / scaleImageWidth;
                 // croppedBitmap is replaced by the row crop, and the full page it was cut from is
                 // released. Any later crop must load the full page again.
                 Bitmap fullBitmap = croppedBitmap;
-                croppedBitmap = croppedBitmap.Clone(new Rectangle(cropImageLeft, croppedImageHeight, repeatWidth * croppedBitmap.Width / scaleImageWidth, repeatHeight * croppedBitmap.Height / scaleImageHeight), System.Drawing.Imaging.PixelFormat.Undefined);
+                croppedBitmap = croppedBitmap.Clone(new Rectangle(cropImageLeft, cropImageTop, repeatWidth * croppedBitmap.Width / scaleImageWidth, repeatHeight * croppedBitmap.Height / scaleImageHeight), System.Drawing.Imaging.PixelFormat.Undefined);
                 fullBitmap.Dispose();
 
             }
@@ -274,9 +274,9 @@ namespace DataManager
             // The controls are created only once the whole row is in the dictionary, because a
             // time box looks up the other box of its hh/mm pair.
             List<UserArea> rowUserAreas = new List<UserArea>();
-            foreach (RepeatChild repeaChild in repeatGroup.getRepeatChildren())
+            foreach (RepeatChild repeatChild in repeatGroup.getRepeatChildren())
             {
-                string childName = repeaChild.getUserArea();
+                string childName = repeatChild.getUserArea();
                 UserArea childUserArea = null;
                 try
                 {
@@ -390,7 +390,7 @@ namespace DataManager
                     };
                     control.Move += delegate (System.Object sender, EventArgs evt)
                     {
-                        common_wordTextBox_MouseLeaveAutoComplete(sender, evt);
+                        common_wordTextBox_MoveAutoComplete(sender, evt);
 
                     };
                     control.Leave += delegate (System.Object sender, EventArgs evt)
@@ -621,9 +621,9 @@ namespace DataManager
                 panelTimer.Visible = true;
                 int controlTop = userArea.getTop(this.panel1.Width) + margin;
                 int controlLeft = userArea.getLeft(this.panel1.Width) + margin;
-                String mField = userArea.PageName;
-                UserArea hhU = dictionary[mField.Substring(0, (mField.Length - 2)) + "hh"];
-                UserArea mmU = dictionary[mField.Substring(0, (+(mField.Length - 2))) + "mm"];
+                String pageName = userArea.PageName;
+                UserArea hhU = dictionary[pageName.Substring(0, (pageName.Length - 2)) + "hh"];
+                UserArea mmU = dictionary[pageName.Substring(0, (pageName.Length - 2)) + "mm"];
                 // A non-default increment on hh takes precedence over one on mm.
                 if (hhU.getMIncrement() != 1)
                 {
@@ -701,7 +701,7 @@ namespace DataManager
             }
         }
 
-        private void common_wordTextBox_MouseLeaveAutoComplete(object sender, EventArgs evt)
+        private void common_wordTextBox_MoveAutoComplete(object sender, EventArgs evt)
         {
             listbox.Dispose();
         }
@@ -873,9 +873,9 @@ namespace DataManager
                 // last three characters, for the non-default branch to match.
                 if (userArea.MField == "dd" || userArea.MField == "MM" || userArea.MField == "yy")
                 {
-                    String getTail = userArea.PageName;
-                    ControlDate = getTail.Substring(0, getTail.Length - 3);
-                    String getTail2 = getTail.Substring(getTail.Length - 2, 2);
+                    String pageName = userArea.PageName;
+                    ControlDate = pageName.Substring(0, pageName.Length - 3);
+                    String getTail2 = pageName.Substring(pageName.Length - 2, 2);
                     if (userArea.MField == "dd")
                     {
                         globalTextBox.Text = DateTime.Now.Day.ToString();
@@ -953,9 +953,9 @@ namespace DataManager
             }
             if (userArea.MField == "hh" || userArea.MField == "mm")
             {
-                String mField = userArea.PageName;
-                UserArea hhU = dictionary[mField.Substring(0, (mField.Length - 2)) + "hh"];
-                UserArea mmU = dictionary[mField.Substring(0, (mField.Length - 2)) + "mm"];
+                String pageName = userArea.PageName;
+                UserArea hhU = dictionary[pageName.Substring(0, (pageName.Length - 2)) + "hh"];
+                UserArea mmU = dictionary[pageName.Substring(0, (pageName.Length - 2)) + "mm"];
                 // If either part of the pair has a default, both are filled with the zero-padded
                 // 24-hour time. This replaces the text set above.
                 if (hhU.MDefault || mmU.MDefault)
@@ -1174,17 +1174,17 @@ namespace DataManager
 
         private void common_wordTextBox_KeyUpFormulaTime(object sender, KeyEventArgs evt)
         {
-            CustomTextBox minTextBox = (CustomTextBox)sender;
-            CustomTextBox hourTextBox = (CustomTextBox)sender;
+            CustomTextBox sourceHourTextBox = (CustomTextBox)sender;
+            CustomTextBox sourceMinuteTextBox = (CustomTextBox)sender;
             ControlTag tag = (ControlTag)((Control)sender).Tag;
             UserArea clickedUserArea = tag.UserArea;
             UserArea minUserArea = tag.UserArea;
             UserArea hourUserArea = tag.UserArea;
             foreach (UserArea userArea in clickedUserArea.getFieldTime())
             {
-                String mField = userArea.PageName.Substring(0, (userArea.PageName.Length - 2));
-                minUserArea = dictionary[mField + "mm"];
-                hourUserArea = dictionary[mField + "hh"];
+                String baseName = userArea.PageName.Substring(0, (userArea.PageName.Length - 2));
+                minUserArea = dictionary[baseName + "mm"];
+                hourUserArea = dictionary[baseName + "hh"];
                 // The hour formula is used when present. Otherwise the minute formula of the same
                 // pair is used.
                 String mFormula = hourUserArea.getMFormula();
@@ -1210,15 +1210,15 @@ namespace DataManager
                     if (globalTextBox != null)
                     {
                         String field = mFormula.Substring(index1 + 1, (index2 - index1 - 1)) + "_hh";
-                        minTextBox = (CustomTextBox)(dictionary[field].getControl());
+                        sourceHourTextBox = (CustomTextBox)(dictionary[field].getControl());
                         formulaTail = mFormula;
-                        if (minTextBox.Text == "")
+                        if (sourceHourTextBox.Text == "")
                         {
                             mFormula = formulaTail.Substring(0, index1) + "0" + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
                         }
                         else
                         {
-                            mFormula = formulaTail.Substring(0, index1) + minTextBox.Text + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
+                            mFormula = formulaTail.Substring(0, index1) + sourceHourTextBox.Text + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
                         }
                     }
                 } while ((index2 != mFormula.Length));
@@ -1250,9 +1250,9 @@ namespace DataManager
             // Second pass, the same as the first but for the "_mm" fields and the minute box.
             foreach (UserArea userArea in clickedUserArea.getFieldTime())
             {
-                String mField = userArea.PageName.Substring(0, (userArea.PageName.Length - 2));
-                minUserArea = dictionary[mField + "mm"];
-                hourUserArea = dictionary[mField + "hh"];
+                String baseName = userArea.PageName.Substring(0, (userArea.PageName.Length - 2));
+                minUserArea = dictionary[baseName + "mm"];
+                hourUserArea = dictionary[baseName + "hh"];
                 String mFormula = hourUserArea.getMFormula();
                 if (mFormula == "")
                 {
@@ -1272,15 +1272,15 @@ namespace DataManager
                     if (globalTextBox != null)
                     {
                         String field = mFormula.Substring(index1 + 1, (index2 - index1 - 1)) + "_mm";
-                        hourTextBox = (CustomTextBox)(dictionary[field].getControl());
+                        sourceMinuteTextBox = (CustomTextBox)(dictionary[field].getControl());
                         formulaTail = mFormula;
-                        if (hourTextBox.Text == "")
+                        if (sourceMinuteTextBox.Text == "")
                         {
                             mFormula = formulaTail.Substring(0, index1) + "0" + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
                         }
                         else
                         {
-                            mFormula = formulaTail.Substring(0, index1) + hourTextBox.Text + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
+                            mFormula = formulaTail.Substring(0, index1) + sourceMinuteTextBox.Text + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
                         }
                     }
                 } while ((index2 != mFormula.Length));
@@ -1317,7 +1317,7 @@ namespace DataManager
         /// </summary>
         private void common_wordTextBox_KeyUpFormula(object sender, KeyEventArgs evt)
         {
-            CustomTextBox hourTextBox = (CustomTextBox)sender;
+            CustomTextBox sourceTextBox = (CustomTextBox)sender;
             foreach (UserArea userArea in ((ControlTag)((Control)sender).Tag).UserArea.gettField())
             {
                 String mFormula = userArea.getMFormula();
@@ -1336,14 +1336,14 @@ namespace DataManager
                         // The brace contents are used as a dictionary key as they stand, with no
                         // suffix added.
                         String field = mFormula.Substring(index1 + 1, (index2 - index1 - 1));
-                        hourTextBox = (CustomTextBox)(dictionary[field].getControl());
+                        sourceTextBox = (CustomTextBox)(dictionary[field].getControl());
                         formulaTail = mFormula;
-                        if (hourTextBox.Text == "")
+                        if (sourceTextBox.Text == "")
                         {
                             mFormula = "";
                             break;
                         }
-                        mFormula = formulaTail.Substring(0, index1) + hourTextBox.Text + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
+                        mFormula = formulaTail.Substring(0, index1) + sourceTextBox.Text + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
 
                     } while ((index2 != mFormula.Length));
                     CustomTextBox textboxUser = (CustomTextBox)userArea.getControl();
@@ -1658,10 +1658,10 @@ namespace DataManager
             // i ends at the index of the selected value, or at Count if there is no match.
             int i = 0;
 
-            CustomTextBox textBoxx = (CustomTextBox)globalSender;
-            textBoxx.Text = listbox.SelectedItem.ToString();
-            textBoxx.Invalidate();
-            LookupData lookupData = ((ControlTag)textBoxx.Tag).UserArea.getLookupData();
+            CustomTextBox textBox = (CustomTextBox)globalSender;
+            textBox.Text = listbox.SelectedItem.ToString();
+            textBox.Invalidate();
+            LookupData lookupData = ((ControlTag)textBox.Tag).UserArea.getLookupData();
             for (i = 0; i < lookupData.getGroup().getValue().Count; i++)
             {
                 if (lookupData.getGroup().getValue()[i].getStringForList(dictionary).Equals(listbox.SelectedItem.ToString()))
@@ -1674,7 +1674,7 @@ namespace DataManager
                 // Each target is filled from its own group at the same index i, so target groups
                 // must line up with the source group.
                 // A target that is a child of this group is the one in the same row as the box.
-                string targetName = getRepeatName(dictionary[target.getUAName()], ((ControlTag)textBoxx.Tag).repeatIndex);
+                string targetName = getRepeatName(dictionary[target.getUAName()], ((ControlTag)textBox.Tag).repeatIndex);
                 targetName = dictionary.ContainsKey(targetName) ? targetName : target.getUAName();
                 dictionary[targetName].getControl().Text = target.getGroup().getValue()[i].getStringForList(dictionary);
                 dictionary[targetName].getControl().Invalidate();
@@ -1795,17 +1795,17 @@ namespace DataManager
         {
             UserArea my_Area = currUserArea;
             string cname;
-            string forTail;
+            string baseName;
             // dateTimePicker1 uses "HH:mm". Splitting on ':' then on ' ' drops any trailing
             // designator.
             string[] timeT = dateTimePicker1.Text.Split(':');
             string s = my_Area.PageName;
-            forTail = s.Substring(0, (s.Length - 2));
-            cname = forTail + "hh";
+            baseName = s.Substring(0, (s.Length - 2));
+            cname = baseName + "hh";
             CustomTextBox calHours = (CustomTextBox)(this.dictionary[cname].getControl());
             calHours.Text = timeT[0];
             calHours.Invalidate();
-            cname = forTail + "mm";
+            cname = baseName + "mm";
             CustomTextBox calMins = (CustomTextBox)(this.dictionary[cname].getControl());
             calMins.Text = timeT[1].Split(' ')[0];
             calMins.Invalidate();
@@ -1822,17 +1822,17 @@ namespace DataManager
         /// </summary>
         private void TimeDoneFormula(CustomTextBox hourTextBox)
         {
-            CustomTextBox minTextBox = (CustomTextBox)hourTextBox;
-            CustomTextBox hourTextBox1 = (CustomTextBox)hourTextBox;
+            CustomTextBox sourceHourTextBox = hourTextBox;
+            CustomTextBox sourceMinuteTextBox = hourTextBox;
             ControlTag tag = (ControlTag)hourTextBox.Tag;
             UserArea clickedUserArea = tag.UserArea;
             UserArea minUserArea = tag.UserArea;
             UserArea hourUserArea = tag.UserArea;
             foreach (UserArea userArea in clickedUserArea.getFieldTime())
             {
-                String mField = userArea.PageName.Substring(0, (userArea.PageName.Length - 2));
-                minUserArea = dictionary[mField + "mm"];
-                hourUserArea = dictionary[mField + "hh"];
+                String baseName = userArea.PageName.Substring(0, (userArea.PageName.Length - 2));
+                minUserArea = dictionary[baseName + "mm"];
+                hourUserArea = dictionary[baseName + "hh"];
                 String mFormula = hourUserArea.getMFormula();
                 if (mFormula == "")
                 {
@@ -1852,15 +1852,15 @@ namespace DataManager
                     if (globalTextBox != null)
                     {
                         String field = mFormula.Substring(index1 + 1, (index2 - index1 - 1)) + "_hh";
-                        minTextBox = (CustomTextBox)(dictionary[field].getControl());
+                        sourceHourTextBox = (CustomTextBox)(dictionary[field].getControl());
                         formulaTail = mFormula;
-                        if (minTextBox.Text == "")
+                        if (sourceHourTextBox.Text == "")
                         {
                             mFormula = formulaTail.Substring(0, index1) + "0" + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
                         }
                         else
                         {
-                            mFormula = formulaTail.Substring(0, index1) + minTextBox.Text + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
+                            mFormula = formulaTail.Substring(0, index1) + sourceHourTextBox.Text + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
                         }
                     }
                 } while ((index2 != mFormula.Length));
@@ -1888,9 +1888,9 @@ namespace DataManager
             }
             foreach (UserArea userArea in clickedUserArea.getFieldTime())
             {
-                String mField = userArea.PageName.Substring(0, (userArea.PageName.Length - 2));
-                minUserArea = dictionary[mField + "mm"];
-                hourUserArea = dictionary[mField + "hh"];
+                String baseName = userArea.PageName.Substring(0, (userArea.PageName.Length - 2));
+                minUserArea = dictionary[baseName + "mm"];
+                hourUserArea = dictionary[baseName + "hh"];
                 String mFormula = hourUserArea.getMFormula();
                 if (mFormula == "")
                 {
@@ -1910,15 +1910,15 @@ namespace DataManager
                     if (globalTextBox != null)
                     {
                         String field = mFormula.Substring(index1 + 1, (index2 - index1 - 1)) + "_mm";
-                        hourTextBox1 = (CustomTextBox)(dictionary[field].getControl());
+                        sourceMinuteTextBox = (CustomTextBox)(dictionary[field].getControl());
                         formulaTail = mFormula;
-                        if (hourTextBox1.Text == "")
+                        if (sourceMinuteTextBox.Text == "")
                         {
                             mFormula = formulaTail.Substring(0, index1) + "0" + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
                         }
                         else
                         {
-                            mFormula = formulaTail.Substring(0, index1) + hourTextBox1.Text + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
+                            mFormula = formulaTail.Substring(0, index1) + sourceMinuteTextBox.Text + formulaTail.Substring(index2 + 1, (formulaTail.Length - index2 - 1));
                         }
                     }
                 } while ((index2 != mFormula.Length));
@@ -1966,19 +1966,19 @@ namespace DataManager
             UserArea my_Area = currUserAreaDate;
             string[] dateT = dateTimePicker2.Text.Split('/');
             string cname;
-            string forTail;
+            string baseName;
             string s = my_Area.PageName;
-            forTail = s.Substring(0, (s.Length - 2));
-            cname = forTail + "dd";
+            baseName = s.Substring(0, (s.Length - 2));
+            cname = baseName + "dd";
             CustomTextBox calDate = (CustomTextBox)(this.dictionary[cname].getControl());
 
             calDate.Text = "";
             calDate.Invalidate();
-            cname = forTail + "mm";
+            cname = baseName + "mm";
             CustomTextBox calMonth = (CustomTextBox)(this.dictionary[cname].getControl());
             calMonth.Text = "";
             calMonth.Invalidate();
-            cname = forTail + "yy";
+            cname = baseName + "yy";
             CustomTextBox calYears = (CustomTextBox)(this.dictionary[cname].getControl());
             calYears.Text = "";
             calYears.Invalidate();
@@ -1994,18 +1994,18 @@ namespace DataManager
             UserArea my_Area = currUserAreaDate;
             date.ToString().Split(' ')[0].Split('-');
             string cname;
-            string forTail;
+            string baseName;
             string s = my_Area.PageName;
-            forTail = s.Substring(0, (s.Length - 2));
-            cname = forTail + "dd";
+            baseName = s.Substring(0, (s.Length - 2));
+            cname = baseName + "dd";
             CustomTextBox calDate = (CustomTextBox)(this.dictionary[cname].getControl());
             calDate.Text = System.DateTime.Now.Day.ToString();
             calDate.Invalidate();
-            cname = forTail + "mm";
+            cname = baseName + "mm";
             CustomTextBox calMonth = (CustomTextBox)(this.dictionary[cname].getControl());
             calMonth.Text = System.DateTime.Now.Month.ToString();
             calMonth.Invalidate();
-            cname = forTail + "yy";
+            cname = baseName + "yy";
             CustomTextBox calYears = (CustomTextBox)(this.dictionary[cname].getControl());
             string year = System.DateTime.Now.Year.ToString();
             calYears.Text = year.Substring(year.Length - 2, 2);
@@ -2023,14 +2023,14 @@ namespace DataManager
             UserArea my_Area = currUserArea;
             string[] timeT = dateTimePicker1.Text.Split(':');
             string cname;
-            string forTail;
+            string baseName;
             string s = my_Area.PageName;
-            forTail = s.Substring(0, (s.Length - 2));
-            cname = forTail + "hh";
+            baseName = s.Substring(0, (s.Length - 2));
+            cname = baseName + "hh";
             CustomTextBox calHours = (CustomTextBox)(this.dictionary[cname].getControl());
             calHours.Text = "";
             calHours.Invalidate();
-            cname = forTail + "mm";
+            cname = baseName + "mm";
             CustomTextBox calMins = (CustomTextBox)(this.dictionary[cname].getControl());
             calMins.Text = "";
             calMins.Invalidate();
@@ -2046,26 +2046,26 @@ namespace DataManager
         {
 
 
-            int curr = refTime.Minute;
-            string userArea = this.currUserArea.PageName;
+            int refMinute = refTime.Minute;
+            string pageName = this.currUserArea.PageName;
             int minuteIncrement = 1;
-            string mfield = userArea.Substring(0, (userArea.Length - 2));
+            string baseName = pageName.Substring(0, (pageName.Length - 2));
             // The larger of the two increments wins. A user area with no increment is expected to
             // report 1.
-            if (dictionary[mfield + "hh"].getMIncrement() > dictionary[mfield + "mm"].getMIncrement())
-                minuteIncrement = dictionary[mfield + "hh"].getMIncrement();
+            if (dictionary[baseName + "hh"].getMIncrement() > dictionary[baseName + "mm"].getMIncrement())
+                minuteIncrement = dictionary[baseName + "hh"].getMIncrement();
             else
-                minuteIncrement = dictionary[mfield + "mm"].getMIncrement();
+                minuteIncrement = dictionary[baseName + "mm"].getMIncrement();
             // The time picker moves one minute per spin. A step of exactly +1 minute from refTime
             // is widened to the larger of the hh and mm increments. Example: increment 15, moving
             // from 10:00 to 10:01 adds 14, giving 10:15.
-            if ((dateTimePicker1.Value.Minute - curr) == 1)
+            if ((dateTimePicker1.Value.Minute - refMinute) == 1)
             {
                 // Setting Value raises this handler again. On that pass the difference from the
                 // old refTime is no longer ±1, so neither branch runs and refTime catches up.
                 dateTimePicker1.Value = dateTimePicker1.Value.AddMinutes(minuteIncrement - 1);
             }
-            else if ((dateTimePicker1.Value.Minute - curr) == -1)
+            else if ((dateTimePicker1.Value.Minute - refMinute) == -1)
             {
                 dateTimePicker1.Value = dateTimePicker1.Value.AddMinutes((-1 * minuteIncrement) + 1);
             }
@@ -2082,18 +2082,18 @@ namespace DataManager
             // dateTimePicker2 uses "dd/MM/yy", so the parts come out as day, month, year in that
             // order.
             string[] dateT = dateTimePicker2.Text.Split('/');
-            string forTail;
+            string baseName;
             string s = my_Area.PageName;
-            forTail = s.Substring(0, (s.Length - 2));
-            cname = forTail + "dd";
+            baseName = s.Substring(0, (s.Length - 2));
+            cname = baseName + "dd";
             CustomTextBox calDate = (CustomTextBox)(this.dictionary[cname].getControl());
             calDate.Text = dateT[0];
             calDate.Invalidate();
-            cname = forTail + "mm";
+            cname = baseName + "mm";
             CustomTextBox calMonth = (CustomTextBox)(this.dictionary[cname].getControl());
             calMonth.Text = dateT[1];
             calMonth.Invalidate();
-            cname = forTail + "yy";
+            cname = baseName + "yy";
             CustomTextBox calYears = (CustomTextBox)(this.dictionary[cname].getControl());
             calYears.Text = dateT[2];
             calYears.Invalidate();
@@ -2292,9 +2292,9 @@ namespace DataManager
                 {
                     foundIndex = childIndex;
                 }
-                foreach (RepeatChild repeaChild in repeatGroup.getRepeatChildren())
+                foreach (RepeatChild repeatChild in repeatGroup.getRepeatChildren())
                 {
-                    string childName = repeaChild.getUserArea();
+                    string childName = repeatChild.getUserArea();
                     UserArea childUserArea = null;
                     try
                     {
@@ -2510,7 +2510,7 @@ namespace DataManager
         {
             UserArea mainUserArea = ((ControlTag)control.Tag).UserArea;
             string value = xuserArea.Value;
-            XElement Tempvalue = xuserArea.Element(Constants.ximages);
+            XElement ximages = xuserArea.Element(Constants.ximages);
 
             // parse the element to get the list of values.
             // add it to the dictionary
@@ -2520,7 +2520,7 @@ namespace DataManager
                 mainUserArea.addedImagesDict = new Dictionary<int, List<string>>();
             }
             List<string> imageValue = new List<string>();
-            foreach (XElement imgElements in Tempvalue.Elements(Constants.ximage))
+            foreach (XElement imgElements in ximages.Elements(Constants.ximage))
             {
                 imageValue.Add(imgElements.Value);
             }
