@@ -78,7 +78,6 @@ namespace DataManager
             this._appdir = _appdir;
 
 
-            this.repeatGroup = repeatGroup;
             this.num_child = num_child;
             this.parentElement = parentElement;
             this.imageFileName = imageFileName;
@@ -170,7 +169,6 @@ namespace DataManager
             }
             catch (Exception e)
             {
-                string message = e.ToString();
             }
 
 
@@ -454,7 +452,6 @@ namespace DataManager
                         int controlLeft = (int)((userArea.getLeftUnscaled() - repeatGroup.getLeft()) * (image.Width * 1.0 / repeatGroup.getWidth()));
                         control.Location = new Point(controlLeft, controlTop);
                         control.Size = new Size((int)(userArea.getWidthUnscaled() * (image.Width * 1.0 / repeatGroup.getWidth())), (int)(userArea.getHeightUnscaled() * (image.Height * 1.0 / repeatGroup.getHeight())));
-                        control.Location = new Point(controlLeft, controlTop);
                         image.Controls.Add(control);
                     }
 
@@ -474,7 +471,6 @@ namespace DataManager
                     {
                         control.Font = new Font("Segoe", (int)((userArea.getHeightUnscaled() * (image.Height * 1.0 / repeatHeight)) / 2.5));
                     }
-                    int height1 = control.Cursor.Size.Height;
                 }
                 else if (!"radiobutton".Equals(userArea.MField))
                 {
@@ -484,7 +480,6 @@ namespace DataManager
                     control.Font = new Font("Segoe", image.Height / 2);
                     control.Size = new Size(userArea.getWidth(targetWidth) - (2 * margin), userArea.getHeight(targetWidth));
                     control.Height = userArea.getHeight(targetWidth);
-                    int temp3 = control.Height;
                     control.Name = localName;
                     int controlLeft = (int)((userArea.getLeftUnscaled() - repeatGroup.getLeft()) * (image.Width * 1.0 / repeatGroup.getWidth()));
                     int controlTop = (int)((userArea.getTopUnscaled() - repeatTop) * (image.Height * 1.0 / repeatGroup.getHeight()));
@@ -543,9 +538,7 @@ namespace DataManager
                 // Any open lookup list is closed first, so the two overlays never show together.
                 listbox.Dispose();
                 currUserAreaDate = userArea;
-                CustomTextBox txtBox = (CustomTextBox)userArea.getControl();
                 panelDate.Visible = true;
-                PageInstance pageInstance = tag.PageInstance;
                 int controlTop = userArea.getTop(this.panel1.Width) + margin;
                 int controlLeft = userArea.getLeft(this.panel1.Width) + margin;
 
@@ -577,9 +570,7 @@ namespace DataManager
             UserArea userArea = tag.UserArea;
             CustomTextBox txtBox = (CustomTextBox)sender;
             LookupData lookupData = userArea.getLookupData();
-            String name = lookupData.getUserArea();
             LookupGroup lookupGroup = lookupData.getGroup();
-            String groupName = lookupGroup.getName();
             values = new List<AutoCompleteSearchItem>();
             values.AddRange(lookupGroup.getValue());
             if (lookupData.getConstrained())
@@ -616,8 +607,6 @@ namespace DataManager
                 int minuteIncrement = 1;
                 bool minutehourSource = false;
                 currUserArea = userArea;
-                CustomTextBox txtBox1 = (CustomTextBox)userArea.getControl();
-                PageInstance pageInstance = tag.PageInstance;
                 panelTimer.Visible = true;
                 int controlTop = userArea.getTop(this.panel1.Width) + margin;
                 int controlLeft = userArea.getLeft(this.panel1.Width) + margin;
@@ -640,7 +629,7 @@ namespace DataManager
                 if (txtBox.Text.Equals(""))
                 {
 
-                    if (minutehourSource == true)
+                    if (minutehourSource)
                     {
                         try
                         {
@@ -875,7 +864,6 @@ namespace DataManager
                 {
                     String pageName = userArea.PageName;
                     ControlDate = pageName.Substring(0, pageName.Length - 3);
-                    String getTail2 = pageName.Substring(pageName.Length - 2, 2);
                     if (userArea.MField == "dd")
                     {
                         globalTextBox.Text = DateTime.Now.Day.ToString();
@@ -916,8 +904,6 @@ namespace DataManager
                         // Example: "3:45 PM" loses " PM", leaving "3:45", then keeps the last two
                         // characters, "45".
                         string curr_time = DateTime.Now.ToString("h:mm tt", System.Globalization.CultureInfo.InvariantCulture);
-
-                        String _getTail2 = curr_time.Substring(curr_time.Length - 2, 2);
                         curr_time = curr_time.Substring(0, curr_time.Length - 3);
                         curr_time = curr_time.Substring(curr_time.Length - 2, 2);
 
@@ -930,9 +916,7 @@ namespace DataManager
             {
                 if ((ControlDate + "_yy") == userArea.PageName)
                 {
-                    string year1 = DateTime.Now.ToString("yy");
-
-                    globalTextBox.Text = year1;
+                    globalTextBox.Text = DateTime.Now.ToString("yy");
 
                 }
                 if ((ControlDate + "_mm") == userArea.PageName)
@@ -947,8 +931,7 @@ namespace DataManager
                 }
                 if ((ControlDate + "_yyyy") == userArea.PageName)
                 {
-                    string year12 = DateTime.Now.ToString("yy");
-                    globalTextBox.Text = year12;
+                    globalTextBox.Text = DateTime.Now.ToString("yy");
                 }
             }
             if (userArea.MField == "hh" || userArea.MField == "mm")
@@ -964,7 +947,6 @@ namespace DataManager
                     {
                         ControlTimemm = userArea.PageName;
                         ControlTimemm = ControlTimemm.Substring(0, ControlTimemm.Length - 3);
-                        string currTime = DateTime.Now.ToShortTimeString();
 
                         if (DateTime.Now.Hour < 10)
                         {
@@ -1424,10 +1406,9 @@ namespace DataManager
         private void delete_button_clicked(object sender, EventArgs e)
         {
 
-            int index = 0;
             // The rows are serialised with the deleted row skipped before the controls are
             // cleared. refresh then rebuilds them from parentElement.
-            index = (int)((Button)sender).Tag;
+            int index = (int)((Button)sender).Tag;
 
             this.parentElement = CustomserialisePages(index);
             this.panel1.Controls.Clear();
@@ -1544,9 +1525,7 @@ namespace DataManager
                     {
                         return;
                     }
-                    String name = lookupData.getUserArea();
                     LookupGroup lookupGroup = lookupData.getGroup();
-                    String groupName = lookupGroup.getName();
                     values = new List<AutoCompleteSearchItem>();
                     values.AddRange(lookupGroup.getValue());
                     listbox = new System.Windows.Forms.ListBox();
@@ -1610,9 +1589,7 @@ namespace DataManager
                     {
                         return;
                     }
-                    String name = lookupData.getUserArea();
                     LookupGroup lookupGroup = lookupData.getGroup();
-                    String groupName = lookupGroup.getName();
                     values = new List<AutoCompleteSearchItem>();
                     values.AddRange(lookupGroup.getValue());
                     listbox = new ListBox();
@@ -1620,7 +1597,7 @@ namespace DataManager
                     listbox.Size = new Size(userArea.getWidth(panel1.Width), 200);
                     if (txtBox.Text != "")
                     {
-                        List<String> foundItems = PadForm.createFilteredResults(values, dictionary, txtBox.Text.ToString());
+                        List<String> foundItems = PadForm.createFilteredResults(values, dictionary, txtBox.Text);
                         listbox.DataSource = foundItems;
                         if (foundItems.Count <= 0)
                         {
@@ -1712,7 +1689,6 @@ namespace DataManager
                     }
                 }
             }
-            CustomTextBox src = (CustomTextBox)sender;
 
 
 
@@ -1720,7 +1696,7 @@ namespace DataManager
 
         private void common_gallery_clicked(object sender, EventArgs e)
         {
-            Control src = (Control)((Control)sender);
+            Control src = (Control)sender;
             ControlTag tag = (ControlTag)src.Tag;
             UserArea userArea = tag.UserArea;
             // Attachments are kept per area, keyed by pageIndex.
@@ -1964,7 +1940,6 @@ namespace DataManager
         private void clear_date_Click(object sender, EventArgs e)
         {
             UserArea my_Area = currUserAreaDate;
-            string[] dateT = dateTimePicker2.Text.Split('/');
             string cname;
             string baseName;
             string s = my_Area.PageName;
@@ -1990,9 +1965,7 @@ namespace DataManager
         /// </summary>
         private void today_Click(object sender, EventArgs e)
         {
-            DateTime date = DateTime.Today;
             UserArea my_Area = currUserAreaDate;
-            date.ToString().Split(' ')[0].Split('-');
             string cname;
             string baseName;
             string s = my_Area.PageName;
@@ -2021,7 +1994,6 @@ namespace DataManager
         {
 
             UserArea my_Area = currUserArea;
-            string[] timeT = dateTimePicker1.Text.Split(':');
             string cname;
             string baseName;
             string s = my_Area.PageName;
@@ -2277,11 +2249,11 @@ namespace DataManager
             // The index and children_instance attributes record which group this is and how many
             // rows existed when it was serialised. During a delete, num_child has not yet been
             // lowered.
-            XElement repeat = new XElement("repeat_parent", new XAttribute("index", repeatGroup.getIndex()), new XAttribute("children_instance", num_child));
+            XElement repeat = new XElement(Constants.repeat_parent, new XAttribute("index", repeatGroup.getIndex()), new XAttribute("children_instance", num_child));
             int foundIndex = 0;
             for (int childIndex = 0; childIndex < num_child; childIndex++)
             {
-                XElement repeat_child = new XElement("repeat_child", new XAttribute("index", childIndex));
+                XElement repeat_child = new XElement(Constants.repeat_child, new XAttribute("index", childIndex));
                 // foundIndex picks the row whose controls are read. childIndex is always the index
                 // the values are written under.
                 if (childIndex >= deletedIndex && deletedIndex != -1)
@@ -2394,7 +2366,6 @@ namespace DataManager
                 }
                 catch { }
             }
-            String value = ximg.ToString();
             xpage.Add(new XElement(Constants.xuserarea, new XAttribute(Constants.attrName, getRepeatName(userArea, i)), ximg));
         }
 
@@ -2423,21 +2394,14 @@ namespace DataManager
         /// </summary>
         private void populateControlsAndLoadAttachedImages()
         {
-            try
-            {
-                if (parentElement == null)
-                {
-                    return;
-                }
-            }
-            catch (Exception e)
+            if (parentElement == null)
             {
                 return;
             }
             int i = -1;
             // The row number is the position of repeat_child in document order, not its index
             // attribute.
-            foreach (XElement xrepeatChild in parentElement.Elements("repeat_child"))
+            foreach (XElement xrepeatChild in parentElement.Elements(Constants.repeat_child))
             {
                 i = i + 1;
 
@@ -2509,7 +2473,6 @@ namespace DataManager
         private void populateGalleryBox(CustomGalleryBox control, XElement xuserArea)
         {
             UserArea mainUserArea = ((ControlTag)control.Tag).UserArea;
-            string value = xuserArea.Value;
             XElement ximages = xuserArea.Element(Constants.ximages);
 
             // parse the element to get the list of values.
@@ -2539,7 +2502,6 @@ namespace DataManager
             }
             catch
             {
-                List<string> staleImages = mainUserArea.addedImagesDict[pageIndex];
             }
             this.toolTipGallery.SetToolTip(control.img, mainUserArea.addedImagesDict[pageIndex].Count.ToString() + " attachments");
             this.toolTipGallery.SetToolTip(control.btn, mainUserArea.addedImagesDict[pageIndex].Count.ToString() + " attachments");
@@ -2595,8 +2557,6 @@ namespace DataManager
             if (num_child >= repeatGroup.getMaxOccurs() && repeatGroup.getMaxOccurs() != 0)
                return;
 
-            int i = num_child;
-            int pageIndex = num_child;
             image = new PictureBox();
             image.Size = new Size(panel1.Width - 50, panel1.Width * repeatHeight / repeatWidth);
             int scroll = this.panel1.VerticalScroll.Value;
@@ -2606,7 +2566,7 @@ namespace DataManager
             image.BackgroundImageLayout = ImageLayout.Stretch;
             image.BackgroundImage = croppedBitmap;
             panel1.Controls.Add(image);
-            createControlsForPageInstance(repeatGroup, i);
+            createControlsForPageInstance(repeatGroup, num_child);
             createDeleteButton(num_child);
             // The count rises only after the row's controls are named with the old count as their
             // index.
@@ -2625,7 +2585,6 @@ namespace DataManager
             // Saving is refused only when the count is above maxOccurs.
             if ((num_child > repeatGroup.getMaxOccurs() && repeatGroup.getMaxOccurs() != 0))
             {
-                int height = 6;
                 MessageBox.Show("Cannot save data as maximum repeat sections is " + repeatGroup.getMaxOccurs().ToString(), "Error Saving", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
