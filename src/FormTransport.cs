@@ -131,9 +131,9 @@ namespace DataManager
                 // Repeat Groups
                 foreach (var repeatGroup in page.Elements("repeat_group"))
                 {
-                    foreach (var parentElement in repeatGroup.Elements("repeat_parent"))
+                    foreach (var parentElement in repeatGroup.Elements(Constants.repeat_parent))
                     {
-                        foreach (var childElement in parentElement.Elements("repeat_child"))
+                        foreach (var childElement in parentElement.Elements(Constants.repeat_child))
                         {
                             foreach (var ua in childElement.Elements(Constants.xuserarea))
                             {

@@ -479,7 +479,7 @@ namespace DataManager
 
         private void showRowCount(Button button, string key)
         {
-            int rows = repeatParents.ContainsKey(key) ? repeatParents[key].Elements("repeat_child").Count() : 0;
+            int rows = repeatParents.ContainsKey(key) ? repeatParents[key].Elements(Constants.repeat_child).Count() : 0;
             button.Text = string.Format("Repeat section: {0} row{1} (click to edit)", rows, rows == 1 ? "" : "s");
         }
 
@@ -490,7 +490,7 @@ namespace DataManager
         private void openRepeatArea(Button button, PageInstance pageInstance, RepeatGroup repeatGroup, string key)
         {
             XElement parentElement = repeatParents.ContainsKey(key) ? repeatParents[key] : null;
-            int rows = parentElement == null ? repeatGroup.getMinOccurs() : parentElement.Elements("repeat_child").Count();
+            int rows = parentElement == null ? repeatGroup.getMinOccurs() : parentElement.Elements(Constants.repeat_child).Count();
             Page page = pageInstance.getPage();
             using (RepeatArea repeatArea = new RepeatArea(repeatGroup, null, page.getImageFileName(), startupInfo.appdir.FullName, rows,
                 parentElement, page.getOffsetXUnscaled(), page.getOffsetYUnscaled(), startupInfo.imagedir, page.getScaleWidth(), page.getScaleHeight(), page.getAddress(), formData.getUserAreas()))
@@ -651,7 +651,7 @@ namespace DataManager
             XElement repeatGroup = xpage.Element("repeat_group");
             if (repeatGroup != null)
             {
-                foreach (XElement repeatParent in repeatGroup.Elements("repeat_parent"))
+                foreach (XElement repeatParent in repeatGroup.Elements(Constants.repeat_parent))
                 {
                     repeatParents[pageInstance.getLocalName("repeat" + repeatParent.Attribute("index").Value)] = repeatParent;
                 }
