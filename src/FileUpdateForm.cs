@@ -67,7 +67,7 @@ namespace DataManager
 
     private delegate void updateUIDelegate(string status);
 
-    public int CheckForUpdate1;
+    public int CheckForUpdate;
 
     private readonly MainForm parent;
 
@@ -89,7 +89,7 @@ namespace DataManager
 
     public FileUpdateForm(MainForm parent, DirectoryInfo paddir,bool manualUpdate, int CheckForUpdate)
     {
-      this.CheckForUpdate1 = CheckForUpdate;
+      this.CheckForUpdate = CheckForUpdate;
       this.InitializeComponent();
       this.paddir = paddir;
       this.parent = parent;
@@ -213,7 +213,7 @@ namespace DataManager
 
     private void doCheckForUpdates()
     {
-      QueryUpdateTransport queryUpdateTransport = new QueryUpdateTransport(Properties.Settings.Default.lastuser, paddir, this.CheckForUpdate1);
+      QueryUpdateTransport queryUpdateTransport = new QueryUpdateTransport(Properties.Settings.Default.lastuser, paddir, this.CheckForUpdate);
       QueryUpdateResponse queryUpdateResponse = queryUpdateTransport.requiresUpdate();
 
       if (queryUpdateResponse.hasUpdates())
@@ -257,7 +257,7 @@ namespace DataManager
           }
           else
           {
-            updateCompleted(false, string.Format("Server response: {0}", queryUpdateResponse.getStatus().ToString()));
+            updateCompleted(false, string.Format("Server response: {0}", queryUpdateResponse.getStatus()));
           }
         }
       }
@@ -265,7 +265,7 @@ namespace DataManager
 
     private void doPerformUpdates(AuthenticationResult auth)
     {
-      UpdateTransport updateTransport = new UpdateTransport(auth, this.paddir, this.asyncContext, this.CheckForUpdate1);
+      UpdateTransport updateTransport = new UpdateTransport(auth, this.paddir, this.asyncContext, this.CheckForUpdate);
       updateStatus("Requesting updates...");
       try
       {
@@ -348,7 +348,7 @@ namespace DataManager
         result ? "successfully." : "with errors.",
         result ? string.Empty : Environment.NewLine,
         result ? string.Empty : message
-      }), "Update complete", MessageBoxButtons.OK, result ? MessageBoxIcon.Asterisk : MessageBoxIcon.Hand);
+      }), "Update complete", MessageBoxButtons.OK, result ? MessageBoxIcon.Information : MessageBoxIcon.Error);
       closeForm(true);
     }
 
@@ -361,7 +361,7 @@ namespace DataManager
       }
 
       checkOldFormFiles();
-      MessageBox.Show("No updates were found.", "No Updates", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+      MessageBox.Show("No updates were found.", "No Updates", MessageBoxButtons.OK, MessageBoxIcon.Information);
       closeForm(false);
     }
 
@@ -431,9 +431,7 @@ namespace DataManager
       // Sorts both lists so the comparison ignores order; "b,a" and "a,b" count as the same.
       padfilesOld.Sort();
       padfilesNew.Sort();
-      string firstcomma = String.Join(",", padfilesOld);
-      string secondcomma = String.Join(",", padfilesNew);
-      return firstcomma != secondcomma;
+      return String.Join(",", padfilesOld) != String.Join(",", padfilesNew);
     }
 
     private void updateFiles(List<LocalFileEntry> responseFiles)
@@ -457,14 +455,14 @@ namespace DataManager
         {
           foreach (SaveFileProperties saveFileProperties in StartupUtils.loadSaveFiles(parent.getAppDir(), parent.getFormDir()))
           {
-            string addendumFnameInc = "";
+            string backupFilename = "";
             if (saveFileProperties.getFormfile().Equals(fileInfo.Name))
             {
               // Within this entry, every saved form that uses the same form file shares the single
               // copy made the first time.
               if (htReplacementFile.ContainsKey(fileInfo.Name))
               {
-                addendumFnameInc = (string)htReplacementFile[fileInfo.Name];
+                backupFilename = (string)htReplacementFile[fileInfo.Name];
               }
               else
               {
@@ -473,13 +471,13 @@ namespace DataManager
                 string dateTimeStamp = "_" + DateTime.Now.ToString("yyyyMMddTHHmmss");
                 // For example, "tax.xml" at 14:30:05 on a given day becomes
                 // "tax_<yyyyMMddTHHmmss>.xml" and then ".bxml".
-                addendumFnameInc = formFname.Insert(pos, dateTimeStamp);
-                addendumFnameInc = addendumFnameInc.Replace(".xml", ".bxml");
-                htReplacementFile.Add(fileInfo.Name, addendumFnameInc);
-                string filenamebxml = Path.Combine(this.paddir.FullName, addendumFnameInc);
+                backupFilename = formFname.Insert(pos, dateTimeStamp);
+                backupFilename = backupFilename.Replace(".xml", ".bxml");
+                htReplacementFile.Add(fileInfo.Name, backupFilename);
+                string filenamebxml = Path.Combine(this.paddir.FullName, backupFilename);
                 FileUtils.CopyFiles(fileInfo.ToString(), filenamebxml);
               }
-              htFormFile[saveFileProperties.getFilename()] = addendumFnameInc;
+              htFormFile[saveFileProperties.getFilename()] = backupFilename;
             }
           }
         }
@@ -554,19 +552,18 @@ namespace DataManager
           {
             formname = nodeFormname.InnerText;
           }
-          var pdfForm = new FormProperties(new FileInfo(parent.getAppDir().FullName + Path.DirectorySeparatorChar + "PAD" + Path.DirectorySeparatorChar + formname));
+          var formProperties = new FormProperties(new FileInfo(parent.getAppDir().FullName + Path.DirectorySeparatorChar + "PAD" + Path.DirectorySeparatorChar + formname));
           string displayValue = "";
-          if (pdfForm.hasClientDisplay())
+          if (formProperties.hasClientDisplay())
           {
             FileInfo fi = new FileInfo(file); // only used for filename attributes...
             SaveFileProperties saveFileProperties = new SaveFileProperties(parent.getAppDir(), fi);
-            String xpathstr = pdfForm.getClientDisplay();
-            displayValue = PadDisplayFormat.getDisplayName(fullXml, xpathstr, saveFileProperties);
+            displayValue = PadDisplayFormat.getDisplayName(fullXml, formProperties.getClientDisplay(), saveFileProperties);
 
           }
           else
           {
-            displayValue = PadDisplayFormat.getDisplayName(pdfForm, file);
+            displayValue = PadDisplayFormat.getDisplayName(formProperties, file);
           }
           displayName.InnerText = displayValue; // insert this into the actual save file...
           // Milliseconds in the name keep files imported in the same second from colliding.
@@ -597,19 +594,19 @@ namespace DataManager
             break;
           }
         }
-        if (fileFound == false)
+        if (!fileFound)
           fi.Delete();
 
       }
     }
 
-    private void replaceFormFile(Hashtable filenames, DirectoryInfo paddir)
+    private void replaceFormFile(Hashtable filenames, DirectoryInfo formdir)
     {
       foreach (DictionaryEntry dictionaryEntry in filenames)
       {
-        string oldFilename = (string)dictionaryEntry.Key;
+        string savedFilename = (string)dictionaryEntry.Key;
         string newFilename = (string)dictionaryEntry.Value;
-        string pathname = Path.Combine(paddir.FullName, oldFilename);
+        string pathname = Path.Combine(formdir.FullName, savedFilename);
 
         XDocument xDocument;
         try
@@ -622,8 +619,7 @@ namespace DataManager
           continue;
         }
         
-        XElement element = xDocument.Element(Constants.xform).Element(Constants.xformfile);
-        element.SetValue(newFilename);
+        xDocument.Element(Constants.xform).Element(Constants.xformfile).SetValue(newFilename);
         xDocument.Save(pathname);
       }
     }

@@ -88,7 +88,7 @@ namespace DataManager
       }
       // The value from the XML and the one stored beside the form in the .seq file are read into
       // separate locals so the larger of the two wins below.
-      int formsequencenumber = 0;
+      int savedSequenceNumber = 0;
       int sequencenumber = 0;
       this.HasSequenceNo = false;
       //GET FORM_SEQUENCE_NUMBER
@@ -105,12 +105,12 @@ namespace DataManager
       string seqFilename = fullFilename + ".seq";
       if (System.IO.File.Exists(seqFilename))
       {
-        formsequencenumber = Convert.ToInt32(System.IO.File.ReadAllText(seqFilename));
+        savedSequenceNumber = Convert.ToInt32(System.IO.File.ReadAllText(seqFilename));
         this.HasSequenceNo = true;
       }
       // Taking the maximum means lowering sequence_number in the XML never rewinds a counter
       // already persisted; XML 5 with .seq 12 gives 12, and XML 20 with .seq 12 gives 20.
-      this.sequenceNumber = Math.Max(formsequencenumber, sequencenumber);
+      this.sequenceNumber = Math.Max(savedSequenceNumber, sequencenumber);
 
       //GET FORM_SEQUENCE_PREFIX
       if (form != null && form.Element(Constants.xsequence_prefix) != null && !String.Empty.Equals(form.Element(Constants.xsequence_prefix).Value.Trim()))
@@ -129,10 +129,10 @@ namespace DataManager
         // .Value throw on null and aborts the whole load.
         this.form_icon_Name = null;
 
-        var title = form.Element(Constants.xform_icon).Attribute(Constants.xform_icon_Name).Value;
-        if (title != null)
+        var iconName = form.Element(Constants.xform_icon).Attribute(Constants.xform_icon_Name).Value;
+        if (iconName != null)
         {
-          form_icon_Name = title.ToString();
+          form_icon_Name = iconName;
         }
 
         this.xCoord = Convert.ToInt32(form.Element(Constants.xform_icon).Attribute(Constants.x_coord).Value);
@@ -175,7 +175,7 @@ namespace DataManager
           // Index is the position of the parent within its page, starting at 0 for each address.
           int index = 0;
           List<RepeatGroup> parentsList = new List<RepeatGroup>();
-          foreach (XElement repeatGroup in repeatEle.Elements(Constants.repeat_parent))
+          foreach (XElement repeatParent in repeatEle.Elements(Constants.repeat_parent))
           {
             RepeatGroup repeatEleGroup = new RepeatGroup();
             repeatEleGroup.setAddress(key);
@@ -185,9 +185,9 @@ namespace DataManager
             // and both fall back to the defaults: maxoccurs 0, verticalpadding 0, minoccurs 1.
             try
             {
-              if (repeatGroup.Attribute(Constants.maxoccurs).Value != null)
+              if (repeatParent.Attribute(Constants.maxoccurs).Value != null)
               {
-                repeatEleGroup.setMaxOccurs(Convert.ToInt32(repeatGroup.Attribute(Constants.maxoccurs).Value));
+                repeatEleGroup.setMaxOccurs(Convert.ToInt32(repeatParent.Attribute(Constants.maxoccurs).Value));
               }
             }
             catch
@@ -197,9 +197,9 @@ namespace DataManager
 
             try
             {
-              if (repeatGroup.Attribute(Constants.verticalpadding).Value != null)
+              if (repeatParent.Attribute(Constants.verticalpadding).Value != null)
               {
-                repeatEleGroup.setVerticalPadding(Convert.ToInt32(repeatGroup.Attribute(Constants.verticalpadding).Value));
+                repeatEleGroup.setVerticalPadding(Convert.ToInt32(repeatParent.Attribute(Constants.verticalpadding).Value));
               }
             }
             catch
@@ -209,16 +209,16 @@ namespace DataManager
 
             try
             {
-              if (repeatGroup.Attribute(Constants.minoccurs).Value != null)
+              if (repeatParent.Attribute(Constants.minoccurs).Value != null)
               {
-                repeatEleGroup.setMinOccurs(Convert.ToInt32(repeatGroup.Attribute(Constants.minoccurs).Value));
+                repeatEleGroup.setMinOccurs(Convert.ToInt32(repeatParent.Attribute(Constants.minoccurs).Value));
               }
             }
             catch
             {
               repeatEleGroup.setMinOccurs(1);
             }
-            XElement background = repeatGroup.Element(Constants.background);
+            XElement background = repeatParent.Element(Constants.background);
 
             if (background != null)
             {
@@ -233,7 +233,7 @@ namespace DataManager
             {
               // A parent with no background element must have a header element, or the next line
               // throws a NullReferenceException.
-              background = repeatGroup.Element(Constants.header);
+              background = repeatParent.Element(Constants.header);
               repeatEleGroup.setLeft(Convert.ToInt32(background.Attribute(Constants.attrLeft).Value));
               repeatEleGroup.setTop(Convert.ToInt32(background.Attribute(Constants.attrTop).Value));
               repeatEleGroup.setWidth(Convert.ToInt32(background.Attribute(Constants.attrWidth).Value));
@@ -243,7 +243,7 @@ namespace DataManager
             }
 
             // A repeat_children element is required; without it the foreach throws.
-            XElement repeatChildren = repeatGroup.Element(Constants.repeat_children);
+            XElement repeatChildren = repeatParent.Element(Constants.repeat_children);
             List<RepeatChild> recsList = new List<RepeatChild>();
             foreach (XElement child in repeatChildren.Elements(Constants.repeat_child))
             {

@@ -26,7 +26,6 @@ namespace DataManager
         private static readonly Regex MAX_CHAR = new Regex("char,([0-9]+)");
         private static readonly Regex FIELD = new Regex(@"\{([^}]+)\}");
         private const int targetWidth = 800;
-        private const int margin = 4;
         private readonly StartupInfo startupInfo;
         private readonly FormProperties formProperties;
         private readonly SaveFileProperties saveFileProperties;
@@ -124,12 +123,12 @@ namespace DataManager
         /// </summary>
         public Control findControl(string controlname)
         {
-            Control[] control = pagesPanel.Controls.Find(controlname, true);
-            if (control.Length != 1)
+            Control[] controls = pagesPanel.Controls.Find(controlname, true);
+            if (controls.Length != 1)
             {
                 return null;
             }
-            return control[0];
+            return controls[0];
         }
 
         /// <summary>

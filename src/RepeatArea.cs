@@ -2223,18 +2223,18 @@ namespace DataManager
         /// </summary>
         public Control findControl(String controlname)
         {
-            Control[] control = this.panel1.Controls.Find(controlname, true);
-            if (control == null || control.Length == 0)
+            Control[] controls = this.panel1.Controls.Find(controlname, true);
+            if (controls == null || controls.Length == 0)
             {
 
                 return null;
             }
-            if (control.Length > 1)
+            if (controls.Length > 1)
             {
 
                 return null;
             }
-            return control[0];
+            return controls[0];
         }
     
         /// <summary>
