@@ -42,11 +42,11 @@ namespace DataManager
 		}
 
 		/// <summary>
-		/// Despite its name, this adds the raw text content of the lookup element to Values.
+		/// Adds the raw text content of the lookup element to Values.
 		/// </summary>
-		public void addUserArea(string UserAreaName)
+		public void addValue(string value)
 		{ 
-			Values.Add(UserAreaName);
+			Values.Add(value);
 		}
 
 		public void addTarget(LookupTarget target)

@@ -23,7 +23,6 @@ namespace DataManager
 			autocompleteFile = formProperties.getAutoFileName();
 
 			var padfiles = formProperties.getPadfiles();
-			var len = padfiles.Count;
 			padFilename = padfiles[0];
 
 			paddir = new System.IO.DirectoryInfo(appdir.FullName+ System.IO.Path.DirectorySeparatorChar+"PAD");
@@ -72,8 +71,6 @@ namespace DataManager
 							LookupGroup group = new LookupGroup(xuserGroup.Attribute(Constants.attrName).Value);
 							foreach (var xGroupValue in xuserGroup.Elements())
 							{ 
-								string t1 = Constants.xdefault.ToString();
-								string t2 = Constants.xsource.ToString();
 								var displayAtt = xGroupValue.Attribute(Constants.xdisplay);
 								string display = displayAtt == null ? null : displayAtt.Value;
 								AutoCompleteValue.Type type;
@@ -94,7 +91,7 @@ namespace DataManager
 											type = AutoCompleteValue.Type.Value;
 											break;
 								}
-								group.addValue(new AutoCompleteValue(xGroupValue.Value.ToString(),display,type));
+								group.addValue(new AutoCompleteValue(xGroupValue.Value,display,type));
 							}
 							formdata.addLookupGroup(group);
 						}
@@ -125,19 +122,18 @@ namespace DataManager
 								constrained = System.Convert.ToBoolean(xLookup.Attribute(Constants.xConstrained).Value);
 							}
 							data.setConstrained(constrained);
-							string values = xLookup.Value;
-							data.addUserArea(values);
-							foreach (var xLook in xLookup.Elements(Constants.xtarget))
+							data.addValue(xLookup.Value);
+							foreach (var xTarget in xLookup.Elements(Constants.xtarget))
 							{ 
 								LookupTarget target = new LookupTarget();
 								// Unlike the lookup's own group, a target must carry the group
 								// attribute, or loading stops here.
-								string groupName = xLook.Attribute(Constants.xLookUpgroupName).Value;
+								string groupName = xTarget.Attribute(Constants.xLookUpgroupName).Value;
 								if(formdata.hasLookupGroup(groupName))
 								{ 
 									target.setGroup(formdata.getLookupGroup(groupName));
 								}
-								string uAreaName = xLook.Attribute(Constants.xUser_area).Value;
+								string uAreaName = xTarget.Attribute(Constants.xUser_area).Value;
 								target.setUAName(uAreaName);
 								data.addTarget(target);
 							}
@@ -180,9 +176,9 @@ namespace DataManager
 				// this page can override.
 				DefaultApplicationInfo defaultInfo = new DefaultApplicationInfo(xPage);
 
-				foreach (var xDrawingArea in xPage.Element(Constants.xdrawingarea).Elements(Constants.xuserarea))
+				foreach (var xUserArea in xPage.Element(Constants.xdrawingarea).Elements(Constants.xuserarea))
 				{ 
-					UserArea userArea = readUserArea(page,formdata,xDrawingArea,defaultInfo);
+					UserArea userArea = readUserArea(page,formdata,xUserArea,defaultInfo);
 					userArea.Page = page;
 					formdata.addUserArea(userArea);
 					page.addUserArea(userArea); //Do this for easy lookup
@@ -237,8 +233,8 @@ namespace DataManager
 			string mRepeatName = defaultInfo.mRepeatName;
 			bool mdialog = false;
 			bool mbackground = false;
-			// hidden starts true and is cleared only when mhwr is exactly "false".
-			bool hidden = true;
+			// hwr starts true and is cleared only when mhwr is exactly "false".
+			bool hwr = true;
 			bool mSequence = false;
 			string toolTip = null;
 			bool omit = false;
@@ -288,7 +284,7 @@ namespace DataManager
 				if("mformula".Equals(xApplicationInfo.Attribute(Constants.formulaName).Value))
 				{
 					formula = xApplicationInfo.Attribute(Constants.formulaValue).Value;
-					if(xApplicationInfo.Attribute("type") != null)
+					if(xApplicationInfo.Attribute(Constants.formulatype) != null)
 					{
 						formulaType = xApplicationInfo.Attribute(Constants.formulatype).Value;
 					}
@@ -382,11 +378,11 @@ namespace DataManager
 			bool required = "true".Equals(mrequired);
 			if("false".Equals(mhwr))
 			{
-				hidden = false;
+				hwr = false;
 			}
 			// MField is assigned again after construction, so the value given to the constructor
 			// is not the final one.
-			return new UserArea(page.getScaleWidth(), left, top, width , height, name, mmode, hidden, required, toolTip, omit,isdefaultValue, editable,lookupData,formula,mfield, mSource, formulaType,taborder,increment,mRepeatName,mdialog,mbackground, mSequence,drivenDefault){MField = mfield} ;
+			return new UserArea(page.getScaleWidth(), left, top, width , height, name, mmode, hwr, required, toolTip, omit,isdefaultValue, editable,lookupData,formula,mfield, mSource, formulaType,taborder,increment,mRepeatName,mdialog,mbackground, mSequence,drivenDefault){MField = mfield} ;
 		}
 	}
 }
