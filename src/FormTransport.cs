@@ -44,11 +44,11 @@ namespace DataManager
                 postString.Append("&payload=");
                 postString.Append(HttpUtility.UrlEncode(requestPayload));
 
-                var demoMessage = Encoding.UTF8.GetBytes(postString.ToString());
+                var content = Encoding.UTF8.GetBytes(postString.ToString());
 
                 request.Timeout = 300000 + 60000 * numImages;
                 Stream newStream = request.GetRequestStream();
-                newStream.Write(demoMessage, 0, demoMessage.Length);
+                newStream.Write(content, 0, content.Length);
                 newStream.Close();
 
                 response = (HttpWebResponse)request.GetResponse();
@@ -109,16 +109,16 @@ namespace DataManager
 
             foreach (var image in formImages.Elements(Constants.ximage).ToList())
             {
-                var filename2 = image.Value;
+                var imageFilename = image.Value;
 
-                var fileInfo = new FileInfo(filename2);
+                var fileInfo = new FileInfo(imageFilename);
                 if (fileInfo.Exists)
                 {
-                    image.Value = encodeImage(filename2);
+                    image.Value = encodeImage(imageFilename);
                     image.Add(new XAttribute(Constants.attrFilename, fileInfo.Name));
 
                     numImages++;
-                    filesToDelete.Add(filename2);
+                    filesToDelete.Add(imageFilename);
                 }
                 else
                 {
@@ -156,16 +156,16 @@ namespace DataManager
                     {
                         foreach (var image in formImages.Elements(Constants.ximage).ToList())
                         {
-                            var filename2 = image.Value;
+                            var imageFilename = image.Value;
 
-                            var fileInfo = new FileInfo(filename2);
+                            var fileInfo = new FileInfo(imageFilename);
                             if (fileInfo.Exists)
                             {
-                                image.Value = encodeImage(filename2);
+                                image.Value = encodeImage(imageFilename);
                                 image.Add(new XAttribute(Constants.attrFilename, fileInfo.Name));
 
                                 numImages++;
-                                filesToDelete.Add(filename2);
+                                filesToDelete.Add(imageFilename);
                             }
                             else
                             {
@@ -182,8 +182,7 @@ namespace DataManager
         private string encodeImage(string imageFilename)
         {
             var rawImagePayload = ReadFile(imageFilename);
-            var encodedImagePayload = Convert.ToBase64String(rawImagePayload);
-            return encodedImagePayload;
+            return Convert.ToBase64String(rawImagePayload);
         }
 
         private byte[] ReadFile(string filePath)

@@ -79,7 +79,6 @@ namespace DataManager
 
                 string responseString = null;
 
-                var code = response.StatusCode;
                 using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                 {
                     responseString = reader.ReadToEnd();

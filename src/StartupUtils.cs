@@ -110,8 +110,7 @@ namespace DataManager
 
             foreach (FileInfo file in files)
             {
-                SaveFileProperties sfp = new SaveFileProperties(appdir, file);
-                saveFiles.Add(sfp);
+                saveFiles.Add(new SaveFileProperties(appdir, file));
             }
 
             return saveFiles;
@@ -124,8 +123,8 @@ namespace DataManager
         /// </summary>
         public static void updateClientPreferences()
         {
-            string url = System.Windows.Forms.Application.StartupPath + Path.DirectorySeparatorChar + "settings.properties";
-            FileInfo propFile = new FileInfo(url);
+            string propPath = System.Windows.Forms.Application.StartupPath + Path.DirectorySeparatorChar + "settings.properties";
+            FileInfo propFile = new FileInfo(propPath);
             if(propFile.Exists)
             {
             using (FileStream propStream = propFile.OpenRead())

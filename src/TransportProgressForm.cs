@@ -36,8 +36,7 @@ namespace DataManager {
         {
             // Uploads start only once the window is shown, so the Invoke calls from the worker
             // have a window handle to marshal to.
-            transporterWorkerDelegate w = new transporterWorkerDelegate(send);
-            w.BeginInvoke(null, null);
+            new transporterWorkerDelegate(send).BeginInvoke(null, null);
         }
 
         private delegate void updateUIDelegate(String filename);

@@ -88,7 +88,6 @@ namespace DataManager
                     return UpdateTransportResult.TRANSPORT_CANCELLED;
                 }
 
-                var code = response.StatusCode;
                 var zipStream = response.GetResponseStream();
 
                 List<LocalFileEntry> responses = unzipStream(callback, zipStream);
