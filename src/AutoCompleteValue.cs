@@ -72,10 +72,10 @@ namespace DataManager
 				if (ua == null)
 					return "";
 
-				var getControl = ua.getControl();
-				if (getControl == null)
+				var control = ua.getControl();
+				if (control == null)
 					return "";
-				return getControl.Text;
+				return control.Text;
 			}
 
 			return ""; // doesn't exist.

@@ -230,7 +230,7 @@ namespace DataManager
 						// Each lookup must carry all three attributes, otherwise .Value on a null
 						// attribute throws.
 						var userArea = lookupElement.Attribute(Constants.attrUserArea).Value;
-						var constrained = lookupElement.Attribute(Constants.attrConstrained).Value; ;
+						var constrained = lookupElement.Attribute(Constants.attrConstrained).Value;
 						var groupName = lookupElement.Attribute(Constants.attrAutocompleteGroup).Value;
 						// Only the exact lowercase "true" marks a field as constrained; "True" or
 						// a missing value gives an unconstrained field.

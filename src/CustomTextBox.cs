@@ -32,7 +32,7 @@ namespace DataManager
         protected override bool IsInputKey(Keys keyData)
         {
             if (keyData == Keys.Tab) return true;
-            if (keyData == (Keys.LButton | Keys.Back | Keys.Shift)) { return true; }
+            if (keyData == (Keys.Shift | Keys.Tab)) { return true; }
             return base.IsInputKey(keyData);
         }
 
@@ -52,7 +52,6 @@ namespace DataManager
                     // Sizes are scaled against the grandparent's width, so this needs the box to
                     // sit two levels inside that container.
                     int userWidth = this.Parent.Parent.Width;
-                    int userHeight = this.Parent.Parent.Height;
                     int height = ua.getHeight(userWidth);
                     int width = ua.getWidth(userWidth);
                     var fSize = getFontSize(val, width, height, this.Font);
@@ -75,13 +74,12 @@ namespace DataManager
             {
                 UserArea ua = ct.UserArea;
                 int userWidth = this.Parent.Parent.Width;
-                int userHeight = this.Parent.Parent.Height;
                 int height = ua.getHeight(userWidth);
                 int width = ua.getWidth(userWidth);
-                var fSize2 = getFontSize(val, width, height, this.Font);
+                var fSize = getFontSize(val, width, height, this.Font);
                 if (ua.getMMode() == "multi")
-                    fSize2 = Math.Min(14, fSize2);
-                this.Font = new Font("Segoe", fSize2);
+                    fSize = Math.Min(14, fSize);
+                this.Font = new Font("Segoe", fSize);
             }
         }
 

@@ -139,22 +139,22 @@ namespace DataManager
 
         public void addPoint(Point newPoint)
         {
-            var addPoint = false;
+            var newStroke = false;
 
             if (current == null)
             {
                 current = new HandwritingStroke(this);
                 strokes.Push(current);
 
-                addPoint = true;
+                newStroke = true;
             }
 
-            if (addPoint && required && strokes.Count == 1)
+            if (newStroke && required && strokes.Count == 1)
             {
                 createBlankTextBox();
             }
 
-            if (!addPoint)
+            if (!newStroke)
             {
                 using (var graphics = Graphics.FromImage(display))
                 {

@@ -38,21 +38,21 @@ namespace DataManager
 
         public static string getMD5(string input)
         {
-            var test = Encoding.UTF8.GetBytes(input);
+            var bytes = Encoding.UTF8.GetBytes(input);
 
             byte[] result;
             using (var provider = new MD5CryptoServiceProvider())
             {
-                result = provider.ComputeHash(test);
+                result = provider.ComputeHash(bytes);
             }
 
-            var str0 = new StringBuilder();
+            var sb = new StringBuilder();
             foreach (var b in result)
             {
-                str0.Append(b.ToString("x2").ToLower());
+                sb.Append(b.ToString("x2").ToLower());
             }
 
-            return str0.ToString();
+            return sb.ToString();
         }
 
         private static void includeFileType(DirectoryInfo paddir, XElement element, string extension)

@@ -13,7 +13,6 @@ namespace DataManager
 
         public static List<string> getMAC()
         {
-            var properties = IPGlobalProperties.GetIPGlobalProperties();
             var adapters = NetworkInterface.GetAllNetworkInterfaces();
             if (adapters == null || adapters.Length < 1)
             {
@@ -23,8 +22,6 @@ namespace DataManager
             var items = new List<string>();
             foreach (var adapter in adapters)
             {
-                var properties2 = adapter.GetIPProperties();
-
                 var mac = adapter.GetPhysicalAddress();
                 if (mac.ToString() != "")
                 {

@@ -115,18 +115,18 @@ namespace DataManager
 						if (Debugger.IsAttached)
 						{
 							using (Graphics debugGraphics = Graphics.FromImage(myBitmap))
-								using (Pen redBrush = new Pen(Color.Red, 4))
+								using (Pen redPen = new Pen(Color.Red, 4))
 								{
 									Point topLeft = new Point(0, 0);
 									Point bottomRight = new Point(myBitmap.Width, myBitmap.Height);
-									debugGraphics.DrawLine(redBrush, topLeft, bottomRight);
+									debugGraphics.DrawLine(redPen, topLeft, bottomRight);
 								}
 							using (Graphics debugGraphics = Graphics.FromImage(myBitmap))
-								using (Pen blueBrush = new Pen(Color.Blue, 2))
+								using (Pen bluePen = new Pen(Color.Blue, 2))
 								{
 									Point bottomLeft = new Point(0, myBitmap.Height);
 									Point topRight = new Point(myBitmap.Width, 0);
-									debugGraphics.DrawLine(blueBrush, bottomLeft, topRight);
+									debugGraphics.DrawLine(bluePen, bottomLeft, topRight);
 								}
 						}
 					}
@@ -138,13 +138,13 @@ namespace DataManager
 		/// The HDC comes from the window message, so the Graphics wraps a context this control does
 		/// not own.
 		/// </summary>
-		private void paintBackground(IntPtr ptr, Color c)
+		private void paintBackground(IntPtr hdc, Color foreColor)
 		{
 			if (myBitmap == null)
 			{
 				clipBackground();
 			}
-			using (Graphics graph = Graphics.FromHdc(ptr))
+			using (Graphics graph = Graphics.FromHdc(hdc))
 			{
 				if (myBitmap != null)
 				{
@@ -156,7 +156,7 @@ namespace DataManager
 					return;
 				}
 
-				using (SolidBrush brush = new SolidBrush(c))
+				using (SolidBrush brush = new SolidBrush(foreColor))
 				using (StringFormat format = new StringFormat())
 					graph.DrawString(Text, Font, brush, 0, 0, format);
 			}

@@ -93,13 +93,13 @@ namespace DataManager
                     {
  			if (localname.Equals(userArea.PageName))
                         {
-                            var localName = pageInstance.getLocalName(userArea.PageName);
-                            var valueControl = padForm.findControl(localName);
+                            var controlName = pageInstance.getLocalName(userArea.PageName);
+                            var valueControl = padForm.findControl(controlName);
 
                             if (valueControl != null)
                             {
                                 // Make sure to use client name if set. This is a special case
-                                if(localName == "0.client" && valueControl.Text == "")
+                                if(controlName == "0.client" && valueControl.Text == "")
                                 {
 				    result.Replace(@"{" + localname + @"}", valueControl.Text);
 				    found = true;

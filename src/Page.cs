@@ -125,8 +125,7 @@ namespace DataManager
 				}
 				else
 				{ 
-					UserAreaGroup ua = new UserAreaGroup(name,userArea);
-					userAreaGroup.Add(name,ua);
+					userAreaGroup.Add(name,new UserAreaGroup(name,userArea));
 				}
 			}
 			else

@@ -51,7 +51,7 @@ namespace DataManager
 
         private void paint_to_Image()
         {
-            Dictionary<string, Image> Dict = new Dictionary<string, Image>();
+            Dictionary<string, Image> images = new Dictionary<string, Image>();
             int totalWidth = this.Width;
             int totalHeight = 0;
 
@@ -77,14 +77,14 @@ namespace DataManager
                     }
                 }
 
-                if (!Dict.ContainsKey(pageFileName))
+                if (!images.ContainsKey(pageFileName))
                 {
                     Image img = Image.FromFile(fi.FullName);
                     scaleWidth = img.Width;
-                    Dict.Add(pageFileName, img);      
+                    images.Add(pageFileName, img);      
                 }
 
-                totalHeight += Dict[pageFileName].Height;
+                totalHeight += images[pageFileName].Height;
 
                 scaleHeight = totalHeight;
 
@@ -109,17 +109,17 @@ namespace DataManager
                     pageFileName = pageInstance.getPage().getImageFileName();
 
                   
-                    Image tImage = Dict[pageFileName];
+                    Image image = images[pageFileName];
 
-                    backgroundGraphic.DrawImage(tImage, 0, totalHeight, tImage.Width, tImage.Height);
+                    backgroundGraphic.DrawImage(image, 0, totalHeight, image.Width, image.Height);
 
-                    totalHeight += Dict[pageFileName].Height;
+                    totalHeight += images[pageFileName].Height;
                 }
                
 
                 // The loaded images are disposed once copied into the background so the files are
                 // no longer held open.
-                foreach (Image i in Dict.Values)
+                foreach (Image i in images.Values)
                     i.Dispose();
 
                 GC.Collect();

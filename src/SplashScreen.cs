@@ -96,13 +96,13 @@ namespace DataManager
                             labelStatus.Text = String.Empty;
                             this.m_sStatus = String.Empty;
                         }
-                        TimeSpan d = DateTime.Now - finished;
+                        TimeSpan elapsed = DateTime.Now - finished;
                         // Duration makes the elapsed time positive even if the clock moved
                         // backwards.
-                        d = d.Duration();
+                        elapsed = elapsed.Duration();
 
 
-                        if (d.TotalMilliseconds > timeout)
+                        if (elapsed.TotalMilliseconds > timeout)
                         {
                             CloseForm();
                         }

@@ -3,7 +3,7 @@ namespace DataManager
 {
     class TransparentPanel : Panel
     {
-        public TransparentPanel() : base() { }
+        public TransparentPanel() { }
 
         protected override CreateParams CreateParams
         {

@@ -44,15 +44,15 @@ namespace DataManager
 		{ 
 			this.radioGroup |= ("radiobutton".Equals(userArea.MField));
 			int right = left +width;
-			int right2 = userArea.getLeftUnscaled() + userArea.getWidthUnscaled();
-			int right3  = Math.Max(right,right2);
+			int otherRight = userArea.getLeftUnscaled() + userArea.getWidthUnscaled();
+			int maxRight  = Math.Max(right,otherRight);
 			int bottom = top+height;
-			int bottom2 = userArea.getTopUnscaled()  + userArea.getHeightUnscaled();
-			int bottom3 = Math.Max(bottom,bottom2);
+			int otherBottom = userArea.getTopUnscaled()  + userArea.getHeightUnscaled();
+			int maxBottom = Math.Max(bottom,otherBottom);
 			top = Math.Min(userArea.getTopUnscaled(),top);
 			left = Math.Min(userArea.getLeftUnscaled(),left);
-			width = right3-left;
-			height = bottom3-top;
+			width = maxRight-left;
+			height = maxBottom-top;
 			if (userArea.getMRequired())
 			{
 				required = true;
