@@ -1,23 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Windows.Forms;
-
-namespace DataManager
-{
-/// <summary>
-/// The kind of value a label field accepts.
-/// </summary>
-public enum LabelType { Note, Numeric, AlphaNumeric, Decimal, Date, Time, Email, Autocomplete }
-
-    
-    public interface AutoCompleteSearchItem
-    {
-        string getStringToDisplay(IDictionary<string, UserArea> userAreas);
-        string getStringForList(IDictionary<string, UserArea> userAreas);
-    }
-
-}
-
 namespace DataManager
 {
     using System.Runtime.InteropServices;
